@@ -1,0 +1,136 @@
+using Mirror;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+public class PlayerItemCollector : NetworkBehaviour
+{
+    private const float ITEM_PICKUP_DURATION = 0.6f;
+    private readonly List<WorldItem> nearbyPickups = new();
+
+    private InputAction pickupAction;
+
+    public override void OnStartLocalPlayer()
+    {
+        pickupAction = InputSystem.actions.FindAction("Pickup");
+        pickupAction.performed += OnPickupInput;
+    }
+
+    private void OnDestroy()
+    {
+        if (!isLocalPlayer) return;
+
+        if (pickupAction != null)
+        {
+            pickupAction.performed -= OnPickupInput;
+            pickupAction = null;
+        }
+    }
+
+    private void OnTriggerEnter2D(Collider2D other)
+    {
+        if (!other.TryGetComponent(out WorldItem pickup)) return;
+        nearbyPickups.Add(pickup);
+    }
+
+    private void OnTriggerExit2D(Collider2D other)
+    {
+        if (!other.TryGetComponent(out WorldItem pickup)) return;
+        nearbyPickups.Remove(pickup);
+    }
+
+    [ClientRpc]
+    private void RpcPlayPickupAnimation(NetworkIdentity itemNetId, NetworkIdentity playerNetId)
+    {
+        if (!itemNetId || !playerNetId) return;
+        if (!itemNetId.TryGetComponent(out WorldItem item)) return;
+        if (!playerNetId.TryGetComponent(out PlayerItemCollector player)) return;
+
+        player.StartCoroutine(player.AnimatePickupAndFinalize(item));
+    }
+
+    private IEnumerator AnimatePickupAndFinalize(WorldItem item)
+    {
+        nearbyPickups.Remove(item);
+
+        Vector3 start = item.transform.position;
+        float t = 0f;
+
+        Vector3 peak = transform.position + Vector3.up * 1.5f;
+
+        while (t < 1f && item)
+        {
+            t += Time.deltaTime / ITEM_PICKUP_DURATION;
+
+            Vector3 from = transform.position;
+            Vector3 step1 = Vector3.Lerp(start, peak, t);
+            Vector3 step2 = Vector3.Lerp(peak, from, t);
+
+            item.transform.position = Vector3.Lerp(step1, step2, t);
+            item.transform.localScale = Vector3.Lerp(Vector3.one, Vector3.zero, t);
+            item.transform.rotation = Quaternion.Euler(0, 0, 180f * t);
+
+            yield return null;
+        }
+    }
+
+    public void OnPickupInput(InputAction.CallbackContext ctx)
+    {
+        if (UIGroupManager.Instance.IsAnyFocussed(out _)) return;
+        if (!isLocalPlayer || !ctx.performed || nearbyPickups.Count == 0) return;
+
+        var closest = nearbyPickups
+            .OrderBy(p => (p.transform.position - transform.position).sqrMagnitude)
+            .First();
+
+        CmdRequestPickup(closest.netIdentity);
+    }
+
+    [Command]
+    private void CmdRequestPickup(NetworkIdentity itemNetId)
+    {
+        if (itemNetId == null || !itemNetId.TryGetComponent(out WorldItem pickup))
+        {
+            Debug.LogWarning($"Pickup with ID {itemNetId} not found.");
+            return;
+        }
+
+        if (pickup.isBeingPickedUp)
+        {
+            Debug.LogWarning($"Pickup with ID {itemNetId} is already being picked up.");
+            return;
+        }
+
+        pickup.isBeingPickedUp = true;
+
+        RpcPlayPickupAnimation(itemNetId, netIdentity);
+        StartCoroutine(WaitAndFinalizePickup(pickup));
+    }
+
+    private IEnumerator WaitAndFinalizePickup(WorldItem pickup)
+    {
+        yield return new WaitForSeconds(ITEM_PICKUP_DURATION);
+
+        FinalizePickup(pickup);
+    }
+
+    private void FinalizePickup(WorldItem pickup)
+    {
+        if (pickup == null)
+        {
+            Debug.LogWarning($"Pickup went null during pickup process.");
+            return;
+        }
+
+        if (!connectionToClient.identity.TryGetComponent(out PlayerInventory inventory))
+        {
+            Debug.LogWarning($"PlayerInventory not found on player {connectionToClient.identity}");
+            return;
+        }
+
+        inventory.AddItem(pickup.itemId);
+        NetworkServer.Destroy(pickup.gameObject);
+    }
+}

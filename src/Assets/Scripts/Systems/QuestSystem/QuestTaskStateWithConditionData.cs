@@ -1,0 +1,5 @@
+public class QuestTaskStateWithConditionData
+{
+    public QuestTaskState taskState;
+    public QuestConditionData conditionData;
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public class ApiAuthenticationResponse
+{
+    public AuthenticatedAccount account;
+    public List<AuthenticatedAccountCharacter> characters;
+}

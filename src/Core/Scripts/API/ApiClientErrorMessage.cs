@@ -1,0 +1,4 @@
+public class ApiClientErrorMessage
+{
+    public string Error;
+}

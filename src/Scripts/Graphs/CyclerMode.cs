@@ -1,0 +1,8 @@
+public enum CycleMode
+{
+	Loop,
+	PingPong,
+	ReverseLoop,
+	Random,
+	RandomForceChange,
+}

@@ -1,0 +1,4 @@
+public interface IHaveSingleNextNode {
+    void SetNextNodeId(string nodeId);
+    string GetNextNodeId();
+}

@@ -1,0 +1,5 @@
+public enum MonsterActionType {
+    None,
+    MoveTowardsPlayer,
+    FleeFromPlayer,
+}

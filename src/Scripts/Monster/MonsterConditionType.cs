@@ -1,0 +1,4 @@
+public enum MonsterConditionType {
+	PlayerTooClose,
+	PlayerTooFar,
+}

@@ -1,0 +1,4 @@
+public enum TaskCompletionType {
+    AnyOrder,
+    InOrder
+}

@@ -1,0 +1,5 @@
+public enum WatchplantState {
+    Open,
+    Closing,
+    Closed,
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class FlagConditionData : QuestConditionData
+{
+    public string flagKey;
+}
