@@ -10,6 +10,12 @@ public class WorldItem : NetworkBehaviour
     /// </summary>
     public bool isBeingPickedUp;
 
+    public string NetworkitemId
+    {
+        get => itemId;
+        set => itemId = value;
+    }
+
     static WorldItem()
     {
         ChatCommandRegistry.RegisterCommandsFrom(typeof(WorldItem));

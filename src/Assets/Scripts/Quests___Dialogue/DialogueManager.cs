@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mirror;
+using Decay.Dialogue;
 using UnityEngine;
 using UnityEngine.UIElements;
 

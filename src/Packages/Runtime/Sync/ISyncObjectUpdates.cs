@@ -1,3 +1,9 @@
+using System;
+
+public class SyncObjectChangedEventArgs : EventArgs
+{
+}
+
 public delegate void SyncObjectChangedEventHandler(object sender, SyncObjectChangedEventArgs e);
 
 public interface ISyncObjectUpdates<TValue>

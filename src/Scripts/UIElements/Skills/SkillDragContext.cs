@@ -18,7 +18,7 @@ public static class SkillDragContext
         return draggedSkill;
     }
 
-    public static void FinishDrag(byte? slotIndex)
+    public static void FinishDrag(byte? slotIndex = null)
     {
         if(droppedCallback != null)
         {

@@ -71,6 +71,18 @@ public class FlagValue : IEquatable<FlagValue>
         Value = value;
     }
 
+    public static FlagValue From<T>(T value)
+    {
+        return value switch
+        {
+            bool boolValue => new FlagValue(boolValue),
+            int intValue => new FlagValue(intValue),
+            float floatValue => new FlagValue(floatValue),
+            string stringValue => new FlagValue(stringValue),
+            _ => throw new ArgumentException($"Unsupported flag value type: {typeof(T).Name}")
+        };
+    }
+
     public T Get<T>()
     {
         try

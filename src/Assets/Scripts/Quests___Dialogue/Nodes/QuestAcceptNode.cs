@@ -1,5 +1,6 @@
 using System;
 using Mirror;
+using Decay.Dialogue;
 
 [Serializable]
 [DialogueEditorSearchable("Accept Quest","Quest")]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -7,6 +8,14 @@ public struct AuthenticatedAccount
 {
     public string id;
     public string email;
+}
+
+[Serializable]
+public class AuthenticatedAccountCharacter
+{
+    public string id;
+    public string name;
+    public Dictionary<string, FlagValue> Flags = new();
 }
 
 public struct ApiLoginRequest

@@ -3,14 +3,6 @@ using Mirror;
 using UnityEngine;
 
 /// <summary>
-/// Defines the type of condition for a quest task
-/// </summary>
-public enum ConditionType
-{
-    MonstersSlayed,
-}
-
-/// <summary>
 /// Base class for quest condition static data
 /// </summary>
 [Serializable]

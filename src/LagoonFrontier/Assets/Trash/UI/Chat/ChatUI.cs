@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Mirror;
 using UI;
 using UI.Controls;
-using UI.Pages;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UIElements;

@@ -1,0 +1,8 @@
+using System;
+
+public static class ChatCommandRegistry
+{
+    public static void RegisterCommandsFrom(Type type)
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections;
+using Mirror;
+
+[Serializable]
+public abstract class InteractionNode
+{
+    public abstract IEnumerator Execute(NetworkIdentity player, InteractionNodeResult result);
+}

@@ -1,5 +1,0 @@
-public enum WatchplantState {
-    Open,
-    Closing,
-    Closed,
-}

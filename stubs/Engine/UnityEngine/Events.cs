@@ -1,0 +1,65 @@
+// Stand-in for UnityEngine.Events (Unity): UnityAction delegates and UnityEvent with runtime listeners. Written from the project's callers.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events;
+
+public delegate void UnityAction();
+public delegate void UnityAction<T0>(T0 arg0);
+public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+[Serializable]
+public abstract class UnityEventBase
+{
+    [NonSerialized]
+    readonly List<Delegate> listeners = new List<Delegate>();
+
+    protected void Add(Delegate d) => listeners.Add(d);
+    protected void Remove(Delegate d) => listeners.Remove(d);
+    protected Delegate[] Snapshot() => listeners.ToArray();
+}
+
+[Serializable]
+public class UnityEvent : UnityEventBase
+{
+    public void AddListener(UnityAction call) => Add(call);
+    public void RemoveListener(UnityAction call) => Remove(call);
+
+    public void Invoke()
+    {
+        foreach (Delegate d in Snapshot())
+        {
+            ((UnityAction)d)();
+        }
+    }
+}
+
+[Serializable]
+public class UnityEvent<T0> : UnityEventBase
+{
+    public void AddListener(UnityAction<T0> call) => Add(call);
+    public void RemoveListener(UnityAction<T0> call) => Remove(call);
+
+    public void Invoke(T0 arg0)
+    {
+        foreach (Delegate d in Snapshot())
+        {
+            ((UnityAction<T0>)d)(arg0);
+        }
+    }
+}
+
+[Serializable]
+public class UnityEvent<T0, T1> : UnityEventBase
+{
+    public void AddListener(UnityAction<T0, T1> call) => Add(call);
+    public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
+
+    public void Invoke(T0 arg0, T1 arg1)
+    {
+        foreach (Delegate d in Snapshot())
+        {
+            ((UnityAction<T0, T1>)d)(arg0, arg1);
+        }
+    }
+}
