@@ -36,6 +36,7 @@ public class SkillCaster : NetworkBehaviour
         if (skillId == null)
         {
             skillsInSlots.Remove(slotIndex);
+            ((AuthenticatedPlayer)connectionToClient.authenticationData).SetSkillSlot(slotIndex, null);
             return;
         }
         if (!SkillData.ContainsSkill(skillId))

@@ -126,20 +126,20 @@ public class PlayerInventory : NetworkBehaviour
     }
 
     [Server]
-    public void AddItem(ItemData item, int slot = -1)
+    public bool AddItem(ItemData item, int slot = -1)
     {
         if (slot == -1)
         {
             if (!FindEmptySlot(out slot))
             {
                 Debug.LogWarning("No empty slots available in inventory.");
-                return;
+                return false;
             }
         }
         else if (inventory.ContainsKey(slot))
         {
             Debug.LogWarning($"Slot {slot} is already occupied.");
-            return;
+            return false;
         }
 
         inventory[slot] = item;
@@ -151,17 +151,18 @@ public class PlayerInventory : NetworkBehaviour
 
         // Save the item to the database for the player
         authenticatedPlayer.AddInventoryItem(slot, item.itemId);
+        return true;
     }
 
     [Server]
-    public void AddItem(string itemId, int slot = -1)
+    public bool AddItem(string itemId, int slot = -1)
     {
         if (!ItemData.TryGetItem(itemId, out var item))
         {
             Debug.LogWarning($"Item with ID {itemId} not found in database.");
-            return;
+            return false;
         }
-        AddItem(item, slot);
+        return AddItem(item, slot);
     }
 
     [Server]

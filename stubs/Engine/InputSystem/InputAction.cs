@@ -93,6 +93,12 @@ namespace UnityEngine.InputSystem
             return enabled && Compute() != Vector2.zero;
         }
 
+        // The first binding's key as Unity shows it ("<Keyboard>/k" is "K").
+        public string GetBindingDisplayString()
+        {
+            return bindings.Count == 0 ? "" : bindings[0].path.Substring(bindings[0].path.LastIndexOf('/') + 1).ToUpperInvariant();
+        }
+
         public InputBinding? GetBindingForControl(InputControl control)
         {
             var index = controls.FindIndex(c => c.key == control);

@@ -160,7 +160,7 @@ public class NetworkManager : MonoBehaviour
     {
         networkAddress = "localhost";
         StartClientSide();
-        // before connecting, so the handlers registered there get every message (delivery is immediate)
+        // before connecting, so the handlers registered there see the first messages
         OnStartClient();
         NetworkClient.ConnectLocalServer();
     }

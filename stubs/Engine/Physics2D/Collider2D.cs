@@ -16,6 +16,11 @@ namespace UnityEngine
             get { return GetComponentInParent<Rigidbody2D>(); }
         }
 
+        public Bounds bounds
+        {
+            get { return new Bounds(Box.Center, Box.max - Box.min); }
+        }
+
         // World box (rotation ignored).
         internal Aabb Box
         {

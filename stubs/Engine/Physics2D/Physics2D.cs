@@ -46,6 +46,12 @@ namespace UnityEngine
     {
         public static Vector2 gravity = new Vector2(0f, -9.81f);
 
+        // The two colliders pass through each other (no landing, no contacts) until ignore is false again.
+        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
+        {
+            PhysicsWorld.Ignore(collider1, collider2, ignore);
+        }
+
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
         {
             List<Collider2D> hits = new List<Collider2D>();

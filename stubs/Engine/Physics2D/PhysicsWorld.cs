@@ -15,6 +15,7 @@ namespace UnityEngine
         }
 
         static Dictionary<(int, int), Contact> contacts = new Dictionary<(int, int), Contact>();
+        static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
 
         static PhysicsWorld()
         {
@@ -38,6 +39,18 @@ namespace UnityEngine
                 }
             }
             return list;
+        }
+
+        internal static void Ignore(Collider2D a, Collider2D b, bool ignore)
+        {
+            if (ignore)
+            {
+                ignored.Add(Key(a, b));
+            }
+            else
+            {
+                ignored.Remove(Key(a, b));
+            }
         }
 
         internal static bool InMask(Collider2D c, int layerMask)
@@ -107,7 +120,8 @@ namespace UnityEngine
                     bool trigger = a.isTrigger || b.isTrigger;
                     if ((ra != null && ra == rb)
                         || (trigger ? IsStatic(ra) && IsStatic(rb) : !IsDynamic(ra) && !IsDynamic(rb))
-                        || !boxes[i].Overlaps(boxes[j]) || a.gameObject.scene.handle != b.gameObject.scene.handle)
+                        || !boxes[i].Overlaps(boxes[j]) || a.gameObject.scene.handle != b.gameObject.scene.handle
+                        || ignored.Contains(Key(a, b)))
                     {
                         continue;
                     }
@@ -176,7 +190,7 @@ namespace UnityEngine
                     {
                         Collider2D ground = all[j];
                         if (ground.isTrigger || !IsStatic(bodies[j])
-                            || ground.gameObject.scene.handle != own.gameObject.scene.handle)
+                            || ground.gameObject.scene.handle != own.gameObject.scene.handle || ignored.Contains(Key(own, ground)))
                         {
                             continue;
                         }

@@ -63,6 +63,9 @@ public class Button : TextElement
 public class Image : VisualElement
 {
     public Sprite sprite { get; set; }
+
+    // The screen shows an image by its sprite's name.
+    internal override string shownText => sprite?.name;
 }
 
 public class ScrollView : VisualElement

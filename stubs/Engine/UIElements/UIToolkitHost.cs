@@ -57,6 +57,20 @@ public static class UIToolkitHost
         return true;
     }
 
+    // Drags with the left button from the front-most shown element named so or showing that text and releases it
+    // over another such element, or over the screen when none is named: pointer down, pointer move, pointer up.
+    public static bool Drag(string from, string to)
+    {
+        var source = ShownElements().LastOrDefault(e => e.name == from || e.shownText == from);
+        var target = to == null ? source?.panel?.visualTree : ShownElements().LastOrDefault(e => e.name == to || e.shownText == to);
+        if (source == null || target == null)
+            return false;
+        source.SendEvent(new PointerDownEvent());
+        target.SendEvent(new PointerMoveEvent());
+        target.SendEvent(new PointerUpEvent());
+        return true;
+    }
+
     // Sets the value of the shown TextField or IntegerField of that name (raising ChangeEvent).
     public static bool Fill(string name, string text)
     {

@@ -27,6 +27,9 @@ public static class Debug
     // Host-facing: set false to keep logs off the console (logMessageReceived still fires).
     public static bool printToConsole = true;
 
+    // This stand-in plays a development build.
+    public static bool isDebugBuild => true;
+
     public static void Log(object message) => Write(LogType.Log, message);
     public static void Log(object message, Object context) => Write(LogType.Log, message);
     public static void LogWarning(object message) => Write(LogType.Warning, message);
@@ -89,9 +92,10 @@ public static class Application
 
     public static string version => "0.1.0";
     public static bool isPlaying => true;
-    public static bool isMobilePlatform => false;
+    // Host-facing setters: a test may play a mobile browser (WebGLPlayer, isMobilePlatform).
+    public static bool isMobilePlatform { get; set; }
 
-    public static RuntimePlatform platform =>
+    public static RuntimePlatform platform { get; set; } =
         OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :
         OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 

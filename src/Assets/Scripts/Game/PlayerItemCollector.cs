@@ -130,7 +130,11 @@ public class PlayerItemCollector : NetworkBehaviour
             return;
         }
 
-        inventory.AddItem(pickup.itemId);
+        if (!inventory.AddItem(pickup.itemId))
+        {
+            pickup.isBeingPickedUp = false;
+            return;
+        }
         NetworkServer.Destroy(pickup.gameObject);
     }
 }

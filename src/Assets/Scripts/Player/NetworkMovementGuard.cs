@@ -102,7 +102,7 @@ public class NetworkMovementGuard : NetworkBehaviour
         NetworkServer.OnDisconnectedEvent -= OnPlayerDisconnected;
     }
 
-    private void OnPlayerConnected(NetworkConnectionToClient conn)
+    internal void OnPlayerConnected(NetworkConnectionToClient conn)
     {
         int connectionId = conn.connectionId;
 

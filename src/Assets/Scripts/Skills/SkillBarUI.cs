@@ -1,15 +1,94 @@
-using System;
+using System.Collections.Generic;
+using Mirror;
+using UI.Controls;
+using UnityEngine.InputSystem;
 using UnityEngine.UIElements;
 
 public class SkillBarUI : UIGroupBindable
 {
     public static SkillBarUI Instance;
 
-    public override void Bind(VisualElement root) => throw new NotImplementedException();
+    private const byte SLOT_COUNT = 5;
 
-    public void PutSkillInSlot(byte slot, CastableSkill skill, bool sendToServer) => throw new NotImplementedException();
+    private readonly Dictionary<byte, SkillBarSlot> slots = new();
+    private readonly Dictionary<byte, SkillBarItem> items = new();
 
-    public void RemoveSkillFromSlot(byte slot) => throw new NotImplementedException();
+    public SkillBarUI()
+    {
+        Instance = this;
+    }
 
-    public PlayerSkillCaster GetCaster() => throw new NotImplementedException();
+    public override void Bind(VisualElement root)
+    {
+        VisualElement skillBar = root.Q<VisualElement>("skillBar");
+
+        // Slot 0 means "not in a slot", so the slots are numbered from 1
+        for (byte slotIndex = 1; slotIndex <= SLOT_COUNT; slotIndex++)
+        {
+            byte slot = slotIndex;
+            InputAction slotAction = InputSystem.actions.FindAction($"SkillSlot{slot}");
+            slotAction.performed += context => CastSkill(slot);
+
+            SkillBarSlot slotElement = new() { name = $"slot{slot}" };
+            slotElement.SetHint(slotAction.GetBindingDisplayString());
+            slotElement.RegisterCallback<PointerUpEvent>(evt => OnSlotPointerUp(slot));
+            slots[slot] = slotElement;
+            skillBar.Add(slotElement);
+        }
+    }
+
+    private void Update()
+    {
+        foreach (SkillBarItem item in items.Values)
+        {
+            item.UpdateCooldowns();
+        }
+    }
+
+    private void CastSkill(byte slot)
+    {
+        if (NetworkClient.localPlayer == null)
+        {
+            return;
+        }
+        GetCaster().CmdCastSkill(slot);
+    }
+
+    // A skill dragged from the skill window and released on a slot goes into it
+    private void OnSlotPointerUp(byte slot)
+    {
+        CastableSkill skill = SkillDragContext.GetSkill();
+        if (skill == null)
+        {
+            return;
+        }
+        SkillDragContext.FinishDrag(slot);
+        PutSkillInSlot(slot, skill, true);
+    }
+
+    public void PutSkillInSlot(byte slot, CastableSkill skill, bool sendToServer)
+    {
+        RemoveSkillFromSlot(slot);
+        SkillBarItem item = new(slot, skill);
+        items[slot] = item;
+        slots[slot].Add(item);
+
+        if (sendToServer)
+        {
+            GetCaster().CmdSetSkillSlot(slot, skill.skillData.skillId);
+        }
+    }
+
+    public void RemoveSkillFromSlot(byte slot)
+    {
+        if (items.Remove(slot, out SkillBarItem item))
+        {
+            item.RemoveFromHierarchy();
+        }
+    }
+
+    public PlayerSkillCaster GetCaster()
+    {
+        return NetworkClient.localPlayer.GetComponent<PlayerSkillCaster>();
+    }
 }

@@ -65,6 +65,8 @@ public class MovementValidator : NetworkBehaviour
         maxAllowedHorizontalSpeed = playerMovement.speed;
         maxAllowedUpwardSpeed = jumpController.jumpForce;
         maxAllowedFallingSpeed = Mathf.Abs(Physics2D.gravity.y); // Assuming terminal velocity is ~gravity
+
+        OnPositionValidated += (position, velocity, isGrounded) => FindObjectOfType<NetworkMovementGuard>().RegisterPlayerPosition(connectionToClient.connectionId, position, velocity, isGrounded);
     }
 
     // Server start
@@ -73,7 +75,9 @@ public class MovementValidator : NetworkBehaviour
         base.OnStartServer();
         lastValidPosition = transform.position;
         lastValidVelocity = rb.linearVelocity;
+        FindObjectOfType<NetworkMovementGuard>().OnPlayerConnected(connectionToClient);
 
+        StopAllCoroutines();
         StartCoroutine(ServerValidationRoutine());
     }
 

@@ -79,6 +79,7 @@ public class MonsterController : NetworkBehaviour
     internal void InitMonsterData(MonsterData monsterType)
     {
         monsterData = monsterType;
+        targetHealth.maxHealth = monsterData.maxHealth;
 
         // Apply visuals
         Transform spriteTransform = transform.Find("Sprite");

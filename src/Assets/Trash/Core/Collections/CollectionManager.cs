@@ -57,6 +57,7 @@ public class CollectionManager : NetworkBehaviour
             CollectionUI.Instance.AddCollectionState(state);
         this.collections.OnAdd += OnStateAdd;
         this.collections.OnRemove += OnStateRemove;
+        this.collections.OnSet += OnStateSet;
     }
     [Client]
     private void CollectionMenuToggle_performed(InputAction.CallbackContext context)
@@ -207,7 +208,7 @@ public class CollectionManager : NetworkBehaviour
             collectibleState.discoveryDate = DateTime.UtcNow;
         }
         var idx = collections.IndexOf(collectionState);
-        collections[idx] = collectionState;
+        collections[idx] = new CollectionState { typeId = collectionTypeId, discovered = collectionState.discovered };
 
         if (TryGetComponent<ChatMessaging>(out var chatMessaging))
             chatMessaging.SendSystemMessage("New collectible discovered: " + collectible.displayName);
@@ -217,6 +218,11 @@ public class CollectionManager : NetworkBehaviour
     {
         var state = collections[index];
         CollectionUI.Instance.AddCollectionState(state);
+    }
+
+    private void OnStateSet(int index, CollectionState oldState)
+    {
+        CollectionUI.Instance.AddCollectionState(collections[index]);
     }
 
     private void OnStateRemove(int index, CollectionState state)

@@ -246,6 +246,8 @@ public class QuestManager : NetworkBehaviour
             foreach (var taskWithConditionData in taskList)
             {
                 if (!taskWithConditionData.taskState.isCompleted &&
+                    taskWithConditionData.conditionData is MonstersSlayedConditionData monsterCondition &&
+                    monsterCondition.monsterType == monsterType &&
                     taskWithConditionData.taskState.conditionState is MonstersSlayedConditionState monsterState)
                 {
                     monsterState.currentCount += count;

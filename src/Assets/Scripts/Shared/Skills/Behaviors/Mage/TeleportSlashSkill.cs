@@ -225,5 +225,6 @@ public class TeleportSlashSkill : SkillBehavior
 
     public override void OnClientCastFinish(NetworkIdentity casterNetId, List<NetworkIdentity> targets, SkillData skillData)
     {
+        RpcOnReappearAndSlash(casterNetId, casterNetId.transform.position, targets);
     }
 } 
