@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Mirror;
-using Mirror;
 using OddSpell.Api;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -46,19 +45,19 @@ namespace OddSpell.Example
             switch (words[0])
             {
                 case "key":
-                    Keyboard.current.Press(words[1]);
+                    Keys(words[1], true);
                     EngineLoop.Step();
-                    Keyboard.current.Release(words[1]);
+                    Keys(words[1], false);
                     EngineLoop.Step();
                     return null;
                 case "hold":
-                    Keyboard.current.Press(words[1]);
+                    Keys(words[1], true);
                     EngineLoop.Run(Seconds(words[2]));
-                    Keyboard.current.Release(words[1]);
+                    Keys(words[1], false);
                     EngineLoop.Step();
                     return null;
                 case "type":
-                    UIToolkitHost.TypeText(line.Trim().Substring(5));
+                    UIToolkitHost.TypeText(line.TrimStart().Substring(5));
                     EngineLoop.Step();
                     return null;
                 case "fill":
@@ -85,6 +84,25 @@ namespace OddSpell.Example
         {
             EngineLoop.Step();
             return null;
+        }
+
+        /// Presses a key, or the keys of a combination like `s+space` one frame apart; or releases them.
+        static void Keys(string keys, bool press)
+        {
+            string[] all = keys.Split('+');
+            for (int i = 0; i < all.Length; i++)
+            {
+                if (!press)
+                {
+                    Keyboard.current.Release(all[i]);
+                    continue;
+                }
+                if (i > 0)
+                {
+                    EngineLoop.Step();
+                }
+                Keyboard.current.Press(all[i]);
+            }
         }
 
         static float Seconds(string text) => float.Parse(text, CultureInfo.InvariantCulture);
@@ -115,7 +133,7 @@ namespace OddSpell.Example
             string[] call = rest.Substring(4).Split(' ', 2);
             string[] target = call[0].Split('.');
             Component component = player.GetComponents<NetworkBehaviour>().FirstOrDefault(b => b.GetType().Name == target[0]);
-            var methods = component?.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == target[1]) ?? Enumerable.Empty<MethodInfo>();
+            var methods = component?.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == target[^1]) ?? Enumerable.Empty<MethodInfo>();
             foreach (MethodInfo method in methods)
             {
                 ParameterInfo[] parameters = method.GetParameters();
@@ -181,6 +199,15 @@ namespace OddSpell.Example
             if (ReactionUI.Instance != null && ReactionUI.Instance.promptObject.activeSelf)
             {
                 screen += "\nReaction prompt: " + ReactionUI.Instance.promptObject.name;
+            }
+            // Texts on the displayed canvases (the death screen, signs)
+            foreach (var text in UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>())
+            {
+                Canvas canvas = text.GetComponentInParent<Canvas>();
+                if (text.isActiveAndEnabled && canvas != null && canvas.enabled)
+                {
+                    screen += $"\n{text.name}: {text.text}";
+                }
             }
             return screen;
         }

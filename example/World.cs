@@ -46,15 +46,15 @@ namespace OddSpell.Example
         }
 
         /// Start scene: a platform, the portal to the forest, the tutorial watchplant, signs shown or hidden by
-        /// quest1.completed. Forest: the portal back, a slime spawner and water.
+        /// quest1.completed, water. Forest: the portal back and a slime spawner.
         static partial void AddWorld(Scene scene, bool start)
         {
             if (start)
             {
                 Box(Make("Platform", new Vector2(-7, 2), null, PlatformLayer), new Vector2(3, 0.4f));
-                AddPortal(new Vector2(9, 1), SecondScenePath, new Vector2(-6, 1));
+                WorldPortal(new Vector2(9, 1), SecondScenePath, new Vector2(-6, 1));
 
-                var plant = Network("Watchplant", new Vector2(-14, 0.5f));
+                var plant = WorldObject("Watchplant", new Vector2(-14, 0.5f));
                 Box(plant, new Vector2(4, 3), true);
                 var detector = plant.AddComponent<NPCMotionDetector>();
                 detector.onFastWalkDetected = new UnityEvent<PlayerMovement>();
@@ -68,39 +68,36 @@ namespace OddSpell.Example
                 watchplant.SpriteClosed = Resources.Load<Sprite>("Sprites/WatchplantClosed");
                 plant.SetActive(true);
 
-                var tutorialSign = Network("Tutorial Sign", new Vector2(-10, 1));
-                Make("Canvas", Vector2.up, tutorialSign.transform).AddComponent<Canvas>();
-                var hide = tutorialSign.AddComponent<HideForConnectionFlagCondition>();
+                var hide = WorldSign("Tutorial Sign", new Vector2(-10, 1), "Walk slowly past the watchplant.").AddComponent<HideForConnectionFlagCondition>();
                 hide.flagKey = "quest1.completed";
                 hide.flagValue = new FlagValue(true);
-                tutorialSign.SetActive(true);
+                hide.gameObject.SetActive(true);
 
-                var trophy = Network("Trophy", new Vector2(-11, 1));
-                var show = trophy.AddComponent<ShowForConnectionFlagCondition>();
+                var show = WorldSign("Trophy", new Vector2(-11, 1), "You passed the watchplants!").AddComponent<ShowForConnectionFlagCondition>();
                 show.flagKey = "quest1.completed";
                 show.flagValue = new FlagValue(true);
-                trophy.SetActive(true);
-            }
-            else
-            {
-                AddPortal(new Vector2(-8, 1), StartScenePath, new Vector2(6, 1));
-
-                var spawner = Network("Slime Spawner", new Vector2(13, 2));
-                Box(spawner, new Vector2(6, 2), true);
-                var monsterSpawner = spawner.AddComponent<MonsterSpawner>();
-                Set(monsterSpawner, "monsterPrefab", Resources.Load<GameObject>(MonsterPrefabPath));
-                Set(monsterSpawner, "monsterType", Resources.Load<MonsterData>("Monsters/Slime"));
-                Set(monsterSpawner, "maxMonsters", 3);
-                spawner.SetActive(true);
+                show.gameObject.SetActive(true);
 
                 var water = Make("Water", new Vector2(20, -0.3f));
                 water.AddComponent<SpriteRenderer>();
                 water.AddComponent<WaterBobbing>();
             }
+            else
+            {
+                WorldPortal(new Vector2(-8, 1), StartScenePath, new Vector2(6, 1));
+
+                var spawner = WorldObject("Slime Spawner", new Vector2(12, 2));
+                Box(spawner, new Vector2(2, 2), true);
+                var monsterSpawner = spawner.AddComponent<MonsterSpawner>();
+                Set(monsterSpawner, "monsterPrefab", Resources.Load<GameObject>(MonsterPrefabPath));
+                Set(monsterSpawner, "monsterType", Resources.Load<MonsterData>("Monsters/Slime"));
+                Set(monsterSpawner, "maxMonsters", 3);
+                spawner.SetActive(true);
+            }
         }
 
         /// An inactive networked object with a sprite, to be set up and then activated.
-        static GameObject Network(string name, Vector2 position)
+        static GameObject WorldObject(string name, Vector2 position)
         {
             var gameObject = Make(name, position);
             gameObject.SetActive(false);
@@ -109,14 +106,24 @@ namespace OddSpell.Example
             return gameObject;
         }
 
-        static void AddPortal(Vector2 position, string destination, Vector2 arrival)
+        /// An inactive networked object with a text on its canvas.
+        static GameObject WorldSign(string name, Vector2 position, string text)
         {
-            var gameObject = Network("Portal", position);
+            var sign = WorldObject(name, position);
+            var canvas = Make("Canvas", Vector2.up, sign.transform);
+            canvas.AddComponent<Canvas>();
+            Make(name, Vector2.zero, canvas.transform).AddComponent<TextMeshProUGUI>().text = text;
+            return sign;
+        }
+
+        static void WorldPortal(Vector2 position, string destination, Vector2 arrival)
+        {
+            var gameObject = WorldSign("Portal", position, "");
             Box(gameObject, new Vector2(1.5f, 2), true);
             var portal = gameObject.AddComponent<Portal>();
             portal.destinationScene = destination;
             portal.startPosition = arrival;
-            portal.label = Make("Label", new Vector2(0, 1.5f), gameObject.transform).AddComponent<TextMeshPro>();
+            portal.label = gameObject.GetComponentInChildren<TextMeshProUGUI>(true);
             gameObject.SetActive(true);
         }
     }

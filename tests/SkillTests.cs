@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Mirror;
 using OddSpell.Example;
@@ -69,8 +70,12 @@ public class SkillTests : Game
     public void SlotKeyCastsAndRefusesOnCooldownOrWhenEmpty()
     {
         SkillsInSlots();
+        var castable = (SyncDictionary<string, CastableSkill>)typeof(SkillCaster).GetField("castableSkills", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Player.GetComponent<PlayerSkillCaster>());
+        var changed = new List<string>();
+        castable.OnSet += (skillId, old) => changed.Add(skillId);
         Run("key 1", "wait 1");
         Assert.Equal(80, Dummy.currentHealth);
+        Assert.Equal(new[] { "magic_arrow" }, changed);
         Assert.Contains("cooldown-overlay", Run("key 1", "screen"));
         Assert.Contains("Skill Magic Arrow in slot 1 is on cooldown.", logs);
         Run("key 5");
@@ -105,7 +110,6 @@ public class SkillTests : Game
         Run("hold d 4.1", "wait 0.3", "key 1", "wait 0.3");
         Assert.Empty(Object.FindObjectsOfType<MagicArrow>());
         Run("key 3", "wait 0.5");
-        System.IO.File.WriteAllText("/tmp/skills-wall.log", string.Join("\n", logs));
         Assert.Equal(13f, Player.transform.position.x, 1);
     }
 

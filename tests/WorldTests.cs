@@ -1,35 +1,219 @@
+using System.Collections.Generic;
 using System.Linq;
-using OddSpell.Example;
+using Mirror;
+using Unity.Cinemachine;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+/// Issue 8: moving, portals, dying, monsters, watchplants, who sees what, movement checks.
 public class WorldTests : Game
 {
-    readonly ITestOutputHelper output;
-
-    public WorldTests(ITestOutputHelper output)
+    public WorldTests()
     {
-        this.output = output;
         LogIn();
     }
 
-    void P(string what)
+    static Vector3 At => Player.transform.position;
+
+    static string Say(string text) => Run("key enter", "type " + text, "key enter", "screen");
+
+    static T Find<T>(string name) where T : Component => Object.FindObjectsOfType<T>().Single(c => c.name == name);
+
+    static bool Shown(string name) => Object.FindObjectsOfType<Transform>().Any(t => t.name == name);
+
+    static int Passed => Player.GetComponent<PlayerFlagSystem>().GetFlag("quest1.watchplants_passed", -1);
+
+    static void ToForest() => Run("hold d 3", "key f", "wait 0.5");
+
+    static NetworkIdentity JoinBob()
     {
-        if (Mirror.NetworkClient.localPlayer == null) { output.WriteLine(what + ": no player"); return; }
-        output.WriteLine($"{what}: {Player.scene.name} {Player.transform.position} v={Player.GetComponent<Rigidbody2D>().linearVelocity} g={Player.GetComponent<JumpController>().IsGrounded}");
+        Run("join bob@oddspell.test bob123");
+        return NetworkServer.connections[1].identity;
     }
 
     [Fact]
-    public void Scratch()
+    public void MoveKeysWalkTurnJumpAndDropThroughThePlatform()
     {
-        P("start");
-        Run("hold d 3"); P("d3");
-        Run("key f", "wait 0.5"); P("portal");
-        for (int i = 0; i < 6; i++) { Run("hold space 0.5", "wait 1"); P("jump"); }
-        Run("hold a 0.7"); P("a");
-        Run("key f", "wait 0.5"); P("portal");
-        for (int i = 0; i < 6; i++) { Run("hold space 0.5", "wait 1"); P("jump"); }
-        foreach (var l in logs) output.WriteLine(l);
+        Run("hold d 1");
+        Assert.Equal(3, At.x, 1);
+        Run("hold leftShift+d 1", "hold a 0.2");
+        Assert.Equal(3.9f, At.x, 1);
+        Assert.True(Player.GetComponentInChildren<SpriteRenderer>().flipX);
+        Assert.Equal(Vector2.left, Player.GetComponent<TargetSpriteDirection>().GetDirection());
+
+        Run("key space", "wait 0.3");
+        float cut = At.y;
+        Run("wait 1", "hold space 0.3");
+        Assert.True(At.y > cut + 1);
+        Run("hold a 3.63", "hold space 0.6", "wait 1");
+        Assert.Equal(3.1f, At.y, 1);
+        Run("hold s+space 0.2", "wait 1");
+        Assert.Equal(0.9f, At.y, 1);
+    }
+
+    [Fact]
+    public void NothingMovesWhileFrozenTypingOrBeingTransferred()
+    {
+        var movement = Player.GetComponent<PlayerMovement>();
+        movement.SetFrozenState(true);
+        Run("wait 0.1", "hold d 0.5", "key space");
+        movement.SetFrozenState(false);
+        Run("key enter", "hold d 0.5", "key space", "key escape");
+        OddSpellManager.CurrentSceneName = null;
+        Run("hold d 0.5", "key space", "wait 0.5");
+        Assert.Equal(new Vector3(0, 0.9f, 0), At);
+    }
+
+    [Fact]
+    public void PortalsLeadToEachOthersSceneOnlyFromInsideAndNotTwiceWithinTwoSeconds()
+    {
+        Assert.Contains("Portal: Dark Forest", Run("hold d 2", "key f", "wait 0.5", "screen"));
+        Run("hold d 1", "key f", "wait 0.5");
+        Assert.Equal(("DarkForest", -6f), (Player.scene.name, At.x));
+        Assert.Contains("Portal: Green Meadow", Run("screen"));
+        Assert.Equal("DarkForest", Object.FindFirstObjectByType<CinemachineConfiner2D>().BoundingShape2D.gameObject.scene.name);
+
+        Run("hold a 0.7", "key f", "wait 0.5");
+        Assert.Equal("DarkForest", Player.scene.name);
+        Run("wait 1.5", "key f", "wait 0.5");
+        Assert.Equal(("GreenMeadow", 6f), (Player.scene.name, At.x));
+    }
+
+    [Fact]
+    public void DyingShowsTheCountdownAndRespawnsInTheStartSceneAtFullHealth()
+    {
+        ToForest();
+        Player.GetComponent<PlayerHealth>().TakeDamage(null, 100, At);
+        Assert.Contains("You have died...", Run("wait 0.1", "screen"));
+        Assert.Equal((false, "GreenMeadow", new Vector3(0, 1, 0)), (Player.activeSelf, Player.scene.name, At));
+        var texts = new List<string>();
+        while (Object.FindObjectOfType<RespawnCountdown>() is RespawnCountdown screen)
+        {
+            texts.Add(screen.countdownText.text);
+            Run("wait 0.02");
+        }
+        Assert.Equal(new[] { 5, 4, 3, 2, 1 }.Select(n => $"You will respawn in {n} seconds"), texts.Distinct());
+        Assert.Equal((true, 100f), (Player.activeSelf, Player.GetComponent<PlayerHealth>().currentHealth));
+    }
+
+    [Fact]
+    public void KillRespawnAndTeleportCommands()
+    {
+        Assert.Contains("Player 'nobody' not found.", Say("/respawn nobody"));
+        GameObject bob = JoinBob().gameObject;
+        Say("/kill bob");
+        Assert.Equal((false, true), (bob.activeSelf, Player.activeSelf));
+        Say("/respawn Bob");
+        Assert.True(bob.activeSelf);
+        Say("/teleportto 1.5 2");
+        Assert.Equal(1.5f, At.x);
+    }
+
+    [Fact]
+    public void SlimesChaseAndHurtAndAKillCountsForWhoeverHitLast()
+    {
+        var bob = JoinBob();
+        var quests = Player.GetComponent<QuestManager>();
+        quests.AcceptQuest("quest2");
+        ToForest();
+        var slimes = Object.FindObjectsOfType<MonsterController>();
+        Assert.Equal(3, slimes.Length);
+        Assert.All(slimes, s => Assert.Equal(("Slime", "Slime", 30f), (s.GetComponentInChildren<TMPro.TextMeshPro>().text, s.transform.Find("Sprite").GetComponent<SpriteRenderer>().sprite.name, s.GetComponent<TargetHealth>().currentHealth)));
+
+        Run("hold d 3.67", "wait 6");
+        Assert.All(slimes, s => Assert.True(s.transform.position.x < 10));
+        float health = Player.GetComponent<PlayerHealth>().currentHealth;
+        Assert.True(health < 100 && health % 10 == 0);
+
+        TargetHealth first = slimes[1].GetComponent<TargetHealth>(), second = slimes[2].GetComponent<TargetHealth>();
+        first.TakeDamage(bob, 10, At);
+        Run("wait 0.5");
+        first.TakeDamage(Player.GetComponent<NetworkIdentity>(), 20, At);
+        second.TakeDamage(bob, 30, At);
+        Run("wait 0.1");
+        Assert.False(first || second);
+        Assert.Equal("1/2", quests.states.Single().taskStates[0].conditionState.progressText);
+        Run("wait 24");
+        Assert.Equal(3, Object.FindObjectsOfType<MonsterController>().Length);
+    }
+
+    [Fact]
+    public void WatchplantCountsSlowPassesAndClosesOnRunningOrJumping()
+    {
+        var plant = Find<Watchplant>("Watchplant");
+        Say("/setflagint quest1.watchplants_passed 0");
+        Run("hold a 3.3", "hold leftShift+a 4.4");
+        Assert.Equal(1, Passed);
+        Assert.True(Shown("heal 1"));
+
+        Run("hold d 0.5");
+        Assert.Equal(0, Passed);
+        Assert.True(Shown("friendlyDamage 0"));
+        Assert.Equal("WatchplantClosing", plant.SpriteRenderer.sprite.name);
+        Run("wait 1");
+        Assert.Equal("WatchplantClosed", plant.SpriteRenderer.sprite.name);
+        Run("wait 4", "key space", "wait 0.2");
+        Assert.Equal(WatchplantState.Closing, plant.currentState);
+
+        Run("wait 5");
+        Say("/setflagbool quest1.completed true");
+        Run("hold leftShift+a 1");
+        Assert.Equal(WatchplantState.Open, plant.currentState);
+        Assert.Equal(0, Passed);
+    }
+
+    [Fact]
+    public void FlagConditionsAndScenesDecideWhoObservesWhat()
+    {
+        var sign = Find<HideForConnectionFlagCondition>("Tutorial Sign").netIdentity;
+        var trophy = Find<ShowForConnectionFlagCondition>("Trophy").netIdentity;
+        JoinBob();
+        Assert.Equal((2, 0), (sign.observers.Count, trophy.observers.Count));
+
+        string screen = Say("/setflagbool quest1.completed true");
+        Assert.Contains("Trophy: You passed", screen);
+        Assert.DoesNotContain("Tutorial Sign:", screen);
+        Assert.False(sign.GetComponentInChildren<Canvas>().enabled);
+        Assert.Equal((1, 1), (sign.observers.Count, trophy.observers.Count));
+
+        ToForest();
+        Assert.Equal((1, 0), (sign.observers.Count, trophy.observers.Count));
+    }
+
+    [Fact]
+    public void MovementChecksCorrectWarnAndTheGuardCorrectsKicksAndBans()
+    {
+        Player.GetComponent<PlayerMovement>().speed = 5;
+        Run("hold d 1");
+        Assert.Contains("Player 0 suspicious movement: Horizontal speed hack detected: 5.00 > 3.00", logs);
+        Assert.Contains("You are moving too fast! Resetting position.", Run("screen"));
+        Assert.True(At.x < 2);
+
+        Transform bob = JoinBob().transform;
+        var guard = Object.FindObjectOfType<NetworkMovementGuard>();
+        bob.position += Vector3.right;
+        for (int i = 0; i < 11; i++)
+        {
+            guard.RegisterPlayerPosition(1, new Vector3(i * 0.1f, 0, 0), new Vector2(25, 0), false);
+            Run("wait 0.02");
+            Assert.Equal(i < 5 ? 1 : 0, i < 10 ? bob.position.x : 0);
+        }
+        Assert.Contains("[NetworkMovementGuard] Player 1 kicked for cheating: Speed hack detected: 25.00 > 20.00", logs);
+        Assert.False(NetworkServer.connections.ContainsKey(1));
+
+        Say("/teleportto -20 1");
+        Run("wait 0.5", "click startLocalDevButton", "wait 1");
+        Assert.Contains(logs, l => l.StartsWith("[NetworkMovementGuard] Player 0 kicked for cheating: Teleport detected"));
+        Assert.Contains(logs, l => l.StartsWith("[NetworkMovementGuard] Player 0 attempted to connect while temporarily banned."));
+        Assert.Null(NetworkClient.localPlayer);
+    }
+
+    [Fact]
+    public void WaterBobsInItsFigure()
+    {
+        Run("wait 1");
+        Vector3 water = Find<WaterBobbing>("Water").transform.localPosition;
+        Assert.Equal(20 + Mathf.Sin(Time.time) * 0.5f, water.x, 3);
+        Assert.Equal(-0.3f + Mathf.Sin(Time.time * 2) * 0.5f, water.y, 3);
     }
 }

@@ -28,6 +28,9 @@ namespace UnityEngine.InputSystem
             }
         }
 
+        // A new play session (the engine's reset) reads the actions afresh, without the old session's callbacks.
+        internal static void ResetActions() => loaded = null;
+
         internal static void KeyChanged(KeyControl key)
         {
             if (loaded == null)

@@ -199,5 +199,6 @@ public static class EngineLoop
         Time.deltaTime = FrameTime;
         Time.timeScale = 1;
         Application.ResetState();
+        InputSystem.InputSystem.ResetActions();
     }
 }

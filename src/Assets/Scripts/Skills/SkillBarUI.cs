@@ -10,6 +10,7 @@ public class SkillBarUI : UIGroupBindable
 
     private const byte SLOT_COUNT = 5;
 
+    private readonly List<InputAction> slotActions = new();
     private readonly Dictionary<byte, SkillBarSlot> slots = new();
     private readonly Dictionary<byte, SkillBarItem> items = new();
 
@@ -27,13 +28,22 @@ public class SkillBarUI : UIGroupBindable
         {
             byte slot = slotIndex;
             InputAction slotAction = InputSystem.actions.FindAction($"SkillSlot{slot}");
-            slotAction.performed += context => CastSkill(slot);
+            slotAction.performed += SkillSlot_performed;
+            slotActions.Add(slotAction);
 
             SkillBarSlot slotElement = new() { name = $"slot{slot}" };
             slotElement.SetHint(slotAction.GetBindingDisplayString());
             slotElement.RegisterCallback<PointerUpEvent>(evt => OnSlotPointerUp(slot));
             slots[slot] = slotElement;
             skillBar.Add(slotElement);
+        }
+    }
+
+    public override void OnDestroy()
+    {
+        foreach (InputAction slotAction in slotActions)
+        {
+            slotAction.performed -= SkillSlot_performed;
         }
     }
 
@@ -45,13 +55,14 @@ public class SkillBarUI : UIGroupBindable
         }
     }
 
-    private void CastSkill(byte slot)
+    // The slot keys cast the skill in their slot
+    private void SkillSlot_performed(InputAction.CallbackContext context)
     {
         if (NetworkClient.localPlayer == null)
         {
             return;
         }
-        GetCaster().CmdCastSkill(slot);
+        GetCaster().CmdCastSkill((byte)(slotActions.IndexOf(context.action) + 1));
     }
 
     // A skill dragged from the skill window and released on a slot goes into it
