@@ -27,7 +27,9 @@ public sealed class NetworkIdentity : MonoBehaviour
     public ulong sceneId { get; internal set; }
     public bool isServer { get; internal set; }
     public bool isClient => isServer && NetworkClient.active;
-    public bool isLocalPlayer => ReferenceEquals(NetworkClient.localPlayer, this);
+    // Stays true while a destroyed local player's other components run their OnDestroy, as in Mirror.
+    public bool isLocalPlayer => ReferenceEquals(NetworkClient.localPlayer, this) || destroyedAsLocalPlayer;
+    internal bool destroyedAsLocalPlayer;
     public bool isOwned => connectionToClient != null && connectionToClient.isLocal;
     public NetworkConnectionToClient connectionToClient { get; internal set; }
     public NetworkConnection connectionToServer => isClient ? NetworkClient.connection : null;

@@ -374,6 +374,7 @@ public static class NetworkServer
         }
         if (ReferenceEquals(NetworkClient.localPlayer, identity))
         {
+            identity.destroyedAsLocalPlayer = true;
             NetworkClient.localPlayer = null;
             if (NetworkClient.connection != null)
             {
