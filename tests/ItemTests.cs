@@ -32,7 +32,7 @@ public class ItemTests : Game
     public void PickUpRefusesASecondRequestAndKeepsTheItemWhenTheInventoryIsFull()
     {
         WorldItem item = WorldItems.Single();
-        for (int i = 0; i < 25; i++)
+        for (int i = 0; i < 24; i++)
         {
             Inventory.AddItem("wooden_sword");
         }
@@ -40,10 +40,29 @@ public class ItemTests : Game
         request.Invoke(Player.GetComponent<PlayerItemCollector>(), new object[] { item.netIdentity });
         request.Invoke(Player.GetComponent<PlayerItemCollector>(), new object[] { item.netIdentity });
         Assert.Contains(logs, log => log.EndsWith("is already being picked up."));
+        // The last slot fills during the animation
+        Inventory.AddItem("wooden_sword");
         Run("wait 0.7");
         Assert.Contains("No empty slots available in inventory.", logs);
         Assert.True(item);
         Assert.False(item.isBeingPickedUp);
+    }
+
+    [Fact]
+    public void PickUpWithAFullInventoryRefusesBeforeTheAnimationAndCanBeTriedAgain()
+    {
+        WorldItem item = WorldItems.Single();
+        for (int i = 0; i < 25; i++)
+        {
+            Inventory.AddItem("wooden_sword");
+        }
+        Run("hold a 1.5", "key g", "wait 0.7", "key g");
+        Assert.Equal(2, logs.Count(log => log == "No empty slots available in inventory."));
+        Assert.Equal(Vector3.one, item.transform.localScale);
+        Inventory.RemoveItem(0);
+        Run("key g", "wait 0.7");
+        Assert.False(item);
+        Assert.Equal(1, Inventory.CountItem("health_potion"));
     }
 
     [Fact]
@@ -71,6 +90,17 @@ public class ItemTests : Game
         Assert.Equal(0, Inventory.CountItem("health_potion"));
         Assert.Equal(1, Inventory.CountItem("wooden_sword"));
         Assert.Contains("Equipped Wooden Sword in slot weapon", logs);
+    }
+
+    [Fact]
+    public void UseEndsTheSelectionSoTheNextClickSelectsInsteadOfMoving()
+    {
+        Inventory.AddItem("watchplant_leaf");
+        Inventory.AddItem("wooden_sword");
+        string screen = Run("key i", "click slot0", "click useButton", "click slot1", "click useButton", "screen");
+        Assert.Contains("Equipped Wooden Sword in slot weapon", logs);
+        Assert.Contains("slot0: Watchplant Leaf", screen);
+        Assert.Contains("slot1: Wooden Sword", screen);
     }
 
     [Fact]

@@ -86,6 +86,16 @@ public class SkillTests : Game
     }
 
     [Fact]
+    public void SlotKeyTypesInTheOpenChatInsteadOfCasting()
+    {
+        SkillsInSlots();
+        Assert.Contains("chatInput: 1", Run("key enter", "key 1", "wait 1", "screen"));
+        Assert.Equal(100, Dummy.currentHealth);
+        Run("key escape", "key 1", "wait 1");
+        Assert.Equal(80, Dummy.currentHealth);
+    }
+
+    [Fact]
     public void BuffShowsItsIconAndTeleportSlashMovesAndDamages()
     {
         SkillsInSlots();
@@ -163,11 +173,16 @@ public class SkillTests : Game
         writer.Write(skill);
         MonsterData.TryGetMonster("slime", out MonsterData slime);
         writer.Write(slime);
+        ItemData.TryGetItem("wooden_sword", out ItemData sword);
+        writer.Write(sword);
+        writer.Write<ItemData>(null);
         writer.Write(quest);
         var reader = new NetworkReader(writer.ToArray());
         CastableSkill readSkill = reader.Read<CastableSkill>();
         Assert.Equal((skill.skillData, 4.5, 2u, (byte)3), (readSkill.skillData, readSkill.nextCastTime, readSkill.currentPoints, readSkill.slotId));
         Assert.Same(slime, reader.Read<MonsterData>());
+        Assert.Same(sword, reader.Read<ItemData>());
+        Assert.Null(reader.Read<ItemData>());
         QuestTaskState task = reader.Read<QuestState>().taskStates.Single();
         var condition = (MonstersSlayedConditionState)task.conditionState;
         Assert.Equal(("t", true, "1/3", 1, 3), (task.taskId, task.isCompleted, condition.progressText, condition.currentCount, condition.requiredCount));

@@ -24,8 +24,8 @@ public class InventoryUI : UIGroupBindable
     {
         window = root.Q<DraggableWindow>("window");
         slotContainer = root.Q<VisualElement>("slots");
-        root.Q<Button>("useButton").clicked += () => selectedItem?.UseItem();
-        root.Q<Button>("dropButton").clicked += () => selectedItem?.DropItem();
+        root.Q<Button>("useButton").clicked += () => { selectedItem?.UseItem(); selectedItem = null; };
+        root.Q<Button>("dropButton").clicked += () => { selectedItem?.DropItem(); selectedItem = null; };
 
         window.Title = "Inventory";
         window.Hide();

@@ -204,7 +204,7 @@ public class PlayerInventory : NetworkBehaviour
     }
 
     [Server]
-    bool FindEmptySlot(out int slot)
+    public bool FindEmptySlot(out int slot)
     {
         for (int i = 0; i < slotCount; i++)
         {

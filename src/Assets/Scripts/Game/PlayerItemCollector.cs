@@ -103,6 +103,12 @@ public class PlayerItemCollector : NetworkBehaviour
             return;
         }
 
+        if (!GetComponent<PlayerInventory>().FindEmptySlot(out _))
+        {
+            Debug.LogWarning("No empty slots available in inventory.");
+            return;
+        }
+
         pickup.isBeingPickedUp = true;
 
         RpcPlayPickupAnimation(itemNetId, netIdentity);

@@ -58,7 +58,7 @@ public class SkillBarUI : UIGroupBindable
     // The slot keys cast the skill in their slot
     private void SkillSlot_performed(InputAction.CallbackContext context)
     {
-        if (NetworkClient.localPlayer == null)
+        if (NetworkClient.localPlayer == null || UIGroupManager.Instance.IsAnyFocussed(out _))
         {
             return;
         }
