@@ -56,11 +56,23 @@ public class StartTests : Game
     }
 
     [Fact]
-    public void ConnectingToARemoteServerFailsBackToTheMenuAndQuitEnds()
+    public void JoinAfterARefusedLocalStartFailsAndStartLocalStillWorks()
     {
-        Run("fill customConnectHostTextField example.invalid", "click customConnectButton", "wait 0.1");
+        LogIn(password: "wrong");
+        Run("click OK", "fill loginPasswordTextField alice123", "click joinProductionButton", "wait 0.5");
+        Assert.Contains(": Could not connect to localhost.", Run("screen"));
+
+        Run("click OK", "click startLocalDevButton", "wait 0.5");
+        Assert.NotNull(NetworkClient.localPlayer);
+    }
+
+    [Fact]
+    public void ConnectingToAnotherServerSetsHostAndPortFailsBackToTheMenuAndQuitEnds()
+    {
+        Run("fill customConnectHostTextField 127.0.0.1", "fill customConnectPortIntegerField 49085", "click customConnectButton", "wait 0.1");
         string screen = Run("screen");
-        Assert.Contains("Could not connect to example.invalid:7777.", screen);
+        Assert.Contains("Could not connect to 127.0.0.1.", screen);
+        Assert.Equal(49085, ((PortTransport)Transport.active).Port);
         Assert.Contains("Main Menu", screen);
 
         Run("click OK", "click joinProductionButton", "wait 0.1");

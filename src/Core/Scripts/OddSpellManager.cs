@@ -47,7 +47,12 @@ public class OddSpellManager : NetworkManager
             StartHost();
         });
         menu.onJoinProduction.AddListener(() => Connect(productionAddress));
-        menu.onCustomConnect.AddListener(details => Connect(details.host + ":" + details.port));
+        menu.onCustomConnect.AddListener(details =>
+        {
+            if (Transport.active is PortTransport portTransport)
+                portTransport.Port = (ushort)details.port;
+            Connect(details.host);
+        });
         menu.onQuit.AddListener(Application.Quit);
 
         if (!Debug.isDebugBuild)
@@ -59,6 +64,7 @@ public class OddSpellManager : NetworkManager
     private void Connect(string address)
     {
         MainMenuScreen.Instance.SetLoading();
+        StopHost();
         networkAddress = address;
         StartClient();
     }

@@ -61,6 +61,7 @@ public class NetworkManager : MonoBehaviour
             DontDestroyOnLoad(gameObject);
         }
         singleton = this;
+        Transport.active = GetComponent<Transport>();
         NetworkServer.Hook();
     }
 
