@@ -20,7 +20,7 @@ public class PartyTests : Game
         .Children().Select(member => string.Join(" ", member.Query<TextElement>().Select(t => t.text))).OrderBy(m => m));
 
     static NetworkConnectionToClient Connection(string name) =>
-        NetworkServer.connections.Values.First(c => c.identity != null && c.identity.name == $"Player [{name}]");
+        NetworkServer.connections.Values.First(c => c.identity != null && c.identity.name == name);
 
     [Fact]
     public void PartyMadeInTheWindowListsTheMemberWhoAcceptsAndLosesHimOnDisconnect()
@@ -44,7 +44,7 @@ public class PartyTests : Game
         Assert.Contains("Player 'Nobody' not found.", screen);
 
         Run("as Bob cmd PlayerPartyHandler.CmdInviteToParty Alice");
-        Assert.Contains("invite-text: Player [Bob] invited you", Run("screen"));
+        Assert.Contains("invite-text: Bob invited you to their party.", Run("screen"));
         Assert.DoesNotContain("invite-panel", Run("click decline-button", "screen"));
         Run("as Bob cmd PlayerPartyHandler.CmdInviteToParty Alice", "click accept-button");
         Assert.Equal("Alice, Bob", Members());
@@ -108,7 +108,7 @@ public class PartyTests : Game
         Run("key e", "wait 0.5");
         Assert.DoesNotContain("Reaction prompt", Run("screen"));
         Run("hold a 2.4", "key e", "wait 2.5");
-        Assert.Contains("[Server] Interaction chain cancelled for Player [Alice] by node ReactionNode", logs);
+        Assert.Contains("[Server] Interaction chain cancelled for Alice by node ReactionNode", logs);
         Assert.DoesNotContain("Reaction prompt", Run("wait 1", "screen"));
 
         SceneManager.LoadSceneAsync(OddSpell.Example.Scenes.SecondScenePath, LoadSceneMode.Additive);

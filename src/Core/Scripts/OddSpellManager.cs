@@ -118,7 +118,7 @@ public class OddSpellManager : NetworkManager
     {
         var character = ((AuthenticatedPlayer)conn.authenticationData).selectedCharacter;
         GameObject player = Instantiate(playerPrefab);
-        player.name = $"{playerPrefab.name} [{character.name}]";
+        player.name = character.name;
         player.GetComponent<PlayerCustomization>().characterName = character.name;
         StartCoroutine(EnterScene(conn, player, startScenePath, startPosition));
     }
