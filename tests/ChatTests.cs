@@ -124,6 +124,28 @@ public class ChatTests : Game
     }
 
     [Fact]
+    public void LastTextArgumentTakesTheRestOfTheLineAndNumbersHaveNoThousandsSeparator()
+    {
+        LogIn();
+
+        Say("/setflagstring greeting hello world");
+        Assert.Equal("Flag greeting has value hello world (type: String)", Say("/getflagstring greeting"));
+        Assert.Equal("Invalid <flag_value>: 1,5. Usage: /setflagfloat <flag_key> <flag_value>", Say("/setflagfloat speed 1,5"));
+    }
+
+    [Fact]
+    public void ShownUsageKeepsItsParameterNamesAndNamesLoseTheirColorTags()
+    {
+        LogIn();
+        Say("/teleportto 1");
+        Say("hi");
+
+        string screen = Run("screen");
+        Assert.Contains(": Missing <y>. Usage: /teleportto <x> <y>\n", screen);
+        Assert.Contains(": Alice: hi\n", screen);
+    }
+
+    [Fact]
     public void SystemMessagesAreColoredLinesInThePlayersChat()
     {
         LogIn();

@@ -12,7 +12,7 @@ public class TemplateContainer : VisualElement
 
 public class TextElement : VisualElement
 {
-    static readonly Regex richTextTag = new Regex("</?[a-zA-Z]+(=[^>]*)?>");
+    static readonly Regex richTextTag = new Regex("</?(b|i|u|s|color|size|alpha|mark|sub|sup|font|style)(=[^>]*)?>", RegexOptions.IgnoreCase);
 
     public virtual string text { get; set; } = "";
     public bool enableRichText { get; set; } = true;

@@ -50,6 +50,8 @@ public static class ChatCommandRegistry
         }
 
         var parameters = method.GetParameters();
+        if (parameters[^1].ParameterType == typeof(string))
+            words = line.Substring(1).Split(' ', parameters.Length, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         var args = new object[parameters.Length];
         args[0] = caller;
         for (int i = 1; i < parameters.Length; i++)
@@ -66,7 +68,9 @@ public static class ChatCommandRegistry
             }
             try
             {
-                args[i] = Convert.ChangeType(words[i], parameters[i].ParameterType, CultureInfo.InvariantCulture);
+                args[i] = parameters[i].ParameterType == typeof(float)
+                    ? float.Parse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture)
+                    : Convert.ChangeType(words[i], parameters[i].ParameterType, CultureInfo.InvariantCulture);
             }
             catch (Exception e) when (e is FormatException || e is OverflowException)
             {
