@@ -188,8 +188,8 @@ namespace OddSpell.Example
         static string Screen()
         {
             string screen = UIToolkitHost.Dump();
-            NetworkIdentity player = NetworkClient.localPlayer;
-            if (player != null)
+            // With no local player (the dedicated server): every player
+            foreach (NetworkIdentity player in NetworkClient.localPlayer != null ? new[] { NetworkClient.localPlayer } : NetworkServer.spawned.Values.Where(i => i.GetComponent<PlayerHealth>() != null).ToArray())
             {
                 Vector3 position = player.transform.position;
                 var health = player.GetComponent<PlayerHealth>();

@@ -40,9 +40,8 @@ namespace OddSpell.Example
             countdown.deathQuotes = new[] { "Even the bravest fall.", "The meadow will wait for you." };
             PlayerPrefab.GetComponent<PlayerHealth>().deathScreenPrefab = deathScreen;
             PlayerPrefab.GetComponent<JumpController>().platformLayers = 1 << PlatformLayer;
-            // The owning client moves its player: the host's own player is checked with its own velocity
+            // The owning client moves its player: the watchplant reads the host's own player's velocity
             PlayerPrefab.GetComponent<PlayerMovement>().syncDirection = SyncDirection.ClientToServer;
-            PlayerPrefab.GetComponent<MovementValidator>().syncDirection = SyncDirection.ClientToServer;
         }
 
         /// Start scene: a platform, the portal to the forest, the tutorial watchplant, signs shown or hidden by

@@ -16,11 +16,12 @@ public abstract class Game : IDisposable
 {
     protected readonly List<string> logs = new();
 
-    protected Game()
+    protected Game(bool batchMode = false)
     {
         Environment.SetEnvironmentVariable("ODDSPELL_DATA", Path.Combine(Path.GetTempPath(), "OddSpellTests", Guid.NewGuid().ToString()));
         Debug.printToConsole = false;
         Application.logMessageReceived += OnLog;
+        Application.isBatchMode = batchMode;
         Host.Start();
     }
 

@@ -107,8 +107,8 @@ public class SkillTests : Game
         Run("wait 10");
         Assert.True(Player.GetComponentInChildren<BuffIconController>() == null);
 
-        Run("hold d 1.3", "wait 0.3", "key 3", "wait 0.5");
-        Assert.Equal(5.9f, Player.transform.position.x, 1);
+        Run("key space", "wait 0.1", "key 3", "wait 1");
+        Assert.Equal(8f, Player.transform.position.x, 1);
         Assert.Equal(25, Dummy.currentHealth);
         Assert.All(Player.GetComponentsInChildren<SpriteRenderer>(), sprite => Assert.True(sprite.enabled));
     }

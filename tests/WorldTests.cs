@@ -105,8 +105,9 @@ public class WorldTests : Game
         Assert.Equal((false, true), (bob.activeSelf, Player.activeSelf));
         Say("/respawn Bob");
         Assert.True(bob.activeSelf);
-        Say("/teleportto 1.5 2");
-        Assert.Equal(1.5f, At.x);
+        Say("/teleportto -20 1");
+        Run("wait 0.5");
+        Assert.Equal(new Vector3(-20, 0.9f, 0), At);
     }
 
     [Fact]
@@ -181,39 +182,39 @@ public class WorldTests : Game
     }
 
     [Fact]
-    public void MovementChecksCorrectWarnAndTheGuardCorrectsKicksAndBans()
-    {
-        Player.GetComponent<PlayerMovement>().speed = 5;
-        Run("hold d 1");
-        Assert.Contains("Player 0 suspicious movement: Horizontal speed hack detected: 5.00 > 3.00", logs);
-        Assert.Contains("You are moving too fast! Resetting position.", Run("screen"));
-        Assert.True(At.x < 2);
-
-        Transform bob = JoinBob().transform;
-        var guard = Object.FindObjectOfType<NetworkMovementGuard>();
-        bob.position += Vector3.right;
-        for (int i = 0; i < 11; i++)
-        {
-            guard.RegisterPlayerPosition(1, new Vector3(i * 0.1f, 0, 0), new Vector2(25, 0), false);
-            Run("wait 0.02");
-            Assert.Equal(i < 5 ? 1 : 0, i < 10 ? bob.position.x : 0);
-        }
-        Assert.Contains("[NetworkMovementGuard] Player 1 kicked for cheating: Speed hack detected: 25.00 > 20.00", logs);
-        Assert.False(NetworkServer.connections.ContainsKey(1));
-
-        Say("/teleportto -20 1");
-        Run("wait 0.5", "click startLocalDevButton", "wait 1");
-        Assert.Contains(logs, l => l.StartsWith("[NetworkMovementGuard] Player 0 kicked for cheating: Teleport detected"));
-        Assert.Contains(logs, l => l.StartsWith("[NetworkMovementGuard] Player 0 attempted to connect while temporarily banned."));
-        Assert.Null(NetworkClient.localPlayer);
-    }
-
-    [Fact]
     public void WaterBobsInItsFigure()
     {
         Run("wait 1");
         Vector3 water = Find<WaterBobbing>("Water").transform.localPosition;
         Assert.Equal(20 + Mathf.Sin(Time.time) * 0.5f, water.x, 3);
         Assert.Equal(-0.3f + Mathf.Sin(Time.time * 2) * 0.5f, water.y, 3);
+    }
+}
+
+/// Issue 12: the dedicated server (-batchmode) checks its players' movement.
+public class DedicatedServerTests : Game
+{
+    public DedicatedServerTests() : base(true)
+    {
+    }
+
+    [Fact]
+    public void MovementChecksCorrectKickAndBanAlsoAfterARespawn()
+    {
+        Run("join alice@oddspell.test alice123", "join bob@oddspell.test bob123");
+        var bob = NetworkServer.connections[2].identity.GetComponent<Rigidbody2D>();
+        for (int i = 0; i < 50; i++)
+        {
+            bob.linearVelocity = new Vector2(5, 0);
+            Run("wait 0.02");
+        }
+        Assert.Contains("Player 2 suspicious movement: Horizontal speed hack detected: 5.00 > 3.00", logs);
+        Assert.True(bob.position.x < 2);
+
+        Run("as Alice /kill", "wait 6", "as Alice /teleportto -20 1", "wait 0.5");
+        Assert.Contains("Player 1 suspicious movement: Position jump detected: 20.00m vs max 2.15m", logs);
+        Assert.Contains("[NetworkMovementGuard] Player 1 kicked for cheating: Teleport detected: 20.00m in 0.20s", logs);
+        Assert.Equal("alice@oddspell.test could not join.", Run("join alice@oddspell.test alice123"));
+        Assert.Contains(logs, l => l.StartsWith("[NetworkMovementGuard] Player 1 attempted to connect while temporarily banned."));
     }
 }

@@ -12,6 +12,12 @@ public enum NetworkManagerMode
     Host
 }
 
+public enum HeadlessStartOptions
+{
+    DoNothing,
+    AutoStartServer
+}
+
 public class NetworkManager : MonoBehaviour
 {
     public bool dontDestroyOnLoad = true;
@@ -19,6 +25,7 @@ public class NetworkManager : MonoBehaviour
     public GameObject playerPrefab;
     public bool autoCreatePlayer = true;
     public NetworkAuthenticator authenticator;
+    public HeadlessStartOptions headlessStartMode = HeadlessStartOptions.DoNothing;
 
     AsyncOperation loading;
     bool loadingForServer;
@@ -34,8 +41,13 @@ public class NetworkManager : MonoBehaviour
         InitializeSingleton();
     }
 
+    // Run headless (-batchmode), the manager starts what headlessStartMode says by itself.
     public virtual void Start()
     {
+        if (Application.isBatchMode && headlessStartMode == HeadlessStartOptions.AutoStartServer)
+        {
+            StartServer();
+        }
     }
 
     public virtual void OnDestroy()
@@ -79,6 +91,19 @@ public class NetworkManager : MonoBehaviour
         NetworkServer.SpawnObjects();
         StartHostClient();
         OnStartHost();
+    }
+
+    // The dedicated server: server only, no local client.
+    public void StartServer()
+    {
+        if (NetworkServer.active)
+        {
+            Debug.LogWarning("Server already started.");
+            return;
+        }
+        mode = NetworkManagerMode.ServerOnly;
+        SetupServer();
+        NetworkServer.SpawnObjects();
     }
 
     // No game server of this process is reachable: OnClientDisconnect follows on the next network tick.

@@ -21,7 +21,6 @@ public static class NetworkServer
         new Dictionary<Type, (Action<NetworkConnectionToClient, NetworkMessage>, bool)>();
     static uint nextNetId = 1;
     static ulong nextSceneId = 1;
-    static int nextConnectionId = 1;
     static bool hooked;
 
     public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
@@ -118,6 +117,7 @@ public static class NetworkServer
     // ---- connections ----
     // Host-facing: another player connecting from elsewhere. It is connected at once (OnServerConnect or the
     // authenticator's OnServerAuthenticate run); what the server sends it lands in its receivedMessages.
+    // It takes the lowest free connection id, as a transport may give a freed id out again.
     public static NetworkConnectionToClient AddExtraConnection()
     {
         if (!active)
@@ -125,7 +125,11 @@ public static class NetworkServer
             Debug.LogError("AddExtraConnection: the server is not active.");
             return null;
         }
-        int id = nextConnectionId++;
+        int id = 1;
+        while (connections.ContainsKey(id))
+        {
+            id++;
+        }
         var conn = new NetworkConnectionToClient(id, $"10.0.0.{id}");
         connections[id] = conn;
         OnConnectedEvent?.Invoke(conn);
@@ -527,6 +531,5 @@ public static class NetworkServer
         aoi = null;
         OnConnectedEvent = null;
         OnDisconnectedEvent = null;
-        nextConnectionId = 1;
     }
 }

@@ -94,6 +94,8 @@ public static class Application
     public static bool isPlaying => true;
     // Host-facing setters: a test may play a mobile browser (WebGLPlayer, isMobilePlatform).
     public static bool isMobilePlatform { get; set; }
+    // -batchmode on the command line (a test may set it before the host starts).
+    public static bool isBatchMode { get; set; } = Array.IndexOf(Environment.GetCommandLineArgs(), "-batchmode") >= 0;
 
     public static RuntimePlatform platform { get; set; } =
         OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :

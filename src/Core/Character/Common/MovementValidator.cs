@@ -81,6 +81,15 @@ public class MovementValidator : NetworkBehaviour
         StartCoroutine(ServerValidationRoutine());
     }
 
+    // Active again (after a death): the server's validation loop runs again
+    private void OnEnable()
+    {
+        if (isServer)
+        {
+            StartCoroutine(ServerValidationRoutine());
+        }
+    }
+
     // Client start
     public override void OnStartClient()
     {
