@@ -21,7 +21,7 @@ namespace OddSpell.Example
             PlayerPrefab.GetComponent<PlayerInventory>().itemDropPrefab = item;
         }
 
-        /// A health potion on the ground of the start scene, left of the start.
+        /// A health potion on the ground of the start scene, left of the start, and a watchplant leaf past the watchplant.
         static partial void AddItems(Scene scene, bool start)
         {
             if (!start)
@@ -30,6 +30,8 @@ namespace OddSpell.Example
             }
             GameObject item = Object.Instantiate(Resources.Load<GameObject>(WorldItemPrefabPath), new Vector2(-4, 0.5f), Quaternion.identity);
             item.GetComponent<WorldItem>().itemId = "health_potion";
+            GameObject leaf = Object.Instantiate(Resources.Load<GameObject>(WorldItemPrefabPath), new Vector2(-17, 0.5f), Quaternion.identity);
+            leaf.GetComponent<WorldItem>().itemId = "watchplant_leaf";
         }
     }
 }

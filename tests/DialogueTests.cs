@@ -105,8 +105,22 @@ public class DialogueTests : Game
         Assert.True(Quests.IsQuestCompleted("quest2"));
 
         Player.GetComponent<PlayerInventory>().AddItem("watchplant_leaf");
+        Assert.True(Quests.IsQuestTaskCompleted("quest3", "leaf"));
+    }
+
+    [Fact]
+    public void LeafByTheWatchplantDoesTheLeafTaskAndTheGuideHandsInTheQuest()
+    {
+        Quests.AcceptQuest("quest1");
+        Flags.SetFlag("quest1.watchplants_passed", 3);
+        Flags.SetFlag("quest1.reported", true);
+        Run("hold d 1.3");
+        Talk("Any work for me?", "Continue");
+        Assert.Contains("Task completed: Find a watchplant leaf", Run("hold a 7", "key g", "wait 1", "screen"));
+        Run("hold d 7");
+        Assert.Contains("Thank you for the leaf!", Talk("Any work for me?"));
         Assert.True(Quests.IsQuestCompleted("quest3"));
-        Assert.Equal(2, Player.GetComponent<PlayerInventory>().CountItem("health_potion"));
+        Assert.Equal(3, Player.GetComponent<PlayerInventory>().CountItem("health_potion"));
     }
 
     [Fact]

@@ -22,16 +22,16 @@ public class ItemTests : Game
     public void PickUpPutsTheItemInTheInventoryAfterTheAnimation()
     {
         Run("hold a 1.5", "key g", "wait 0.4");
-        Assert.Single(WorldItems);
+        Assert.Contains(WorldItems, item => item.itemId == "health_potion");
         Run("wait 0.3");
-        Assert.Empty(WorldItems);
+        Assert.DoesNotContain(WorldItems, item => item.itemId == "health_potion");
         Assert.Contains("slot0: Health Potion", Run("key i", "screen"));
     }
 
     [Fact]
     public void PickUpRefusesASecondRequestAndKeepsTheItemWhenTheInventoryIsFull()
     {
-        WorldItem item = WorldItems.Single();
+        WorldItem item = WorldItems.Single(item => item.itemId == "health_potion");
         for (int i = 0; i < 24; i++)
         {
             Inventory.AddItem("wooden_sword");
@@ -142,5 +142,12 @@ public class ItemTests : Game
         Host.Start();
         LogIn();
         Assert.Contains("slot2: Wooden Sword", Run("key i", "screen"));
+    }
+
+    [Fact]
+    public void DraggingTheTitleBarMovesTheWindowAndTheHandleResizesIt()
+    {
+        Assert.Contains("window at (50, 570), 0x0", Run("key i", "drag window-titlebar slot24", "screen"));
+        Assert.Contains("window at (50, 570), 910x0", Run("drag window-resize-handle", "screen"));
     }
 }

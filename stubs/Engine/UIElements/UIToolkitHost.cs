@@ -58,16 +58,18 @@ public static class UIToolkitHost
     }
 
     // Drags with the left button from the front-most shown element named so or showing that text and releases it
-    // over another such element, or over the screen when none is named: pointer down, pointer move, pointer up.
+    // over another such element, or over the screen when none is named: pointer down at the centre of the first,
+    // pointer move and up at the centre of the other; move and up go to the element holding the pointer capture, if any.
     public static bool Drag(string from, string to)
     {
         var source = ShownElements().LastOrDefault(e => e.name == from || e.shownText == from);
         var target = to == null ? source?.panel?.visualTree : ShownElements().LastOrDefault(e => e.name == to || e.shownText == to);
         if (source == null || target == null)
             return false;
-        source.SendEvent(new PointerDownEvent());
-        target.SendEvent(new PointerMoveEvent());
-        target.SendEvent(new PointerUpEvent());
+        source.SendEvent(new PointerDownEvent { position = source.worldBound.center });
+        var end = target.worldBound.center;
+        (VisualElement.pointerCaptures.GetValueOrDefault(0) ?? target).SendEvent(new PointerMoveEvent { position = end });
+        (VisualElement.pointerCaptures.GetValueOrDefault(0) ?? target).SendEvent(new PointerUpEvent { position = end });
         return true;
     }
 
@@ -104,6 +106,8 @@ public static class UIToolkitHost
             sb.Append(' ', 2 * System.Math.Max(depth, 0)).Append(name);
             if (!string.IsNullOrEmpty(text))
                 sb.Append(": ").Append(text);
+            if (r.position == Position.Absolute)
+                sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " at ({0:0}, {1:0}), {2:0}x{3:0}", r.left, r.top, r.width, r.height));
             sb.Append('\n');
         }
         foreach (var child in e.physicalChildren.ToArray())

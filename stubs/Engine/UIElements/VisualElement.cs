@@ -1,6 +1,7 @@
 // Stand-in for UI Toolkit's element tree (Unity UnityEngine.UIElements): VisualElement, focus, panels, queries, class lists. Written from the project's callers.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.UIElements;
 
@@ -61,7 +62,7 @@ sealed class Panel : IPanel
 
 public class VisualElement : Focusable
 {
-    static readonly Dictionary<int, VisualElement> pointerCaptures = new Dictionary<int, VisualElement>();
+    internal static readonly Dictionary<int, VisualElement> pointerCaptures = new Dictionary<int, VisualElement>();
 
     readonly List<VisualElement> children = new List<VisualElement>();
     readonly List<string> classes = new List<string>();
@@ -102,7 +103,8 @@ public class VisualElement : Focusable
 
     public override FocusController focusController => panel?.focusController;
 
-    // Position and size echo the resolved style; worldBound adds the ancestors' offsets.
+    // Position and size echo the resolved style; worldBound adds the ancestors' offsets. With no layout engine, an element
+    // in the flow (not absolute) stands one line (20 px) lower for each displayed sibling in the flow before it, as on the screen view.
     public Rect layout
     {
         get
@@ -121,6 +123,11 @@ public class VisualElement : Focusable
             {
                 r.x += p.resolvedStyle.left;
                 r.y += p.resolvedStyle.top;
+            }
+            for (var e = this; e.parent != null; e = e.parent)
+            {
+                if (e.resolvedStyle.position != Position.Absolute)
+                    r.y += 20f * e.parent.children.TakeWhile(c => c != e).Count(c => c.resolvedStyle.display != DisplayStyle.None && c.resolvedStyle.position != Position.Absolute);
             }
             return r;
         }

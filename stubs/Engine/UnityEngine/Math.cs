@@ -302,6 +302,7 @@ public struct Rect
     }
 
     public Vector2 size => new Vector2(width, height);
+    public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
 }
 
 [Serializable]
