@@ -51,7 +51,7 @@ public class ItemTests : Game
     [Fact]
     public void PickUpWithAFullInventoryRefusesBeforeTheAnimationAndCanBeTriedAgain()
     {
-        WorldItem item = WorldItems.Single();
+        WorldItem item = WorldItems.Single(item => item.itemId == "health_potion");
         for (int i = 0; i < 25; i++)
         {
             Inventory.AddItem("wooden_sword");
