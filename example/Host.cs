@@ -107,10 +107,11 @@ namespace OddSpell.Example
 
         static float Seconds(string text) => float.Parse(text, CultureInfo.InvariantCulture);
 
-        /// Another player connects from elsewhere: an extra connection that signs in with its own auth message.
+        /// Another player connects from elsewhere (from a place of their own, named by their email): an extra connection
+        /// that signs in with its own auth message.
         static string Join(string email, string password)
         {
-            NetworkConnectionToClient conn = NetworkServer.AddExtraConnection();
+            NetworkConnectionToClient conn = NetworkServer.AddExtraConnection(email);
             conn.SendFromClient(new ApiAuthenticator.AuthRequestMessage { email = email, password = password });
             EngineLoop.Run(0.5f);
             return conn.identity != null ? null : $"{email} could not join.";

@@ -21,6 +21,7 @@ public static class NetworkServer
         new Dictionary<Type, (Action<NetworkConnectionToClient, NetworkMessage>, bool)>();
     static uint nextNetId = 1;
     static ulong nextSceneId = 1;
+    static readonly Dictionary<string, int> addressIds = new Dictionary<string, int>();
     static bool hooked;
 
     public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
@@ -117,20 +118,20 @@ public static class NetworkServer
     // ---- connections ----
     // Host-facing: another player connecting from elsewhere. It is connected at once (OnServerConnect or the
     // authenticator's OnServerAuthenticate run); what the server sends it lands in its receivedMessages.
-    // It takes the lowest free connection id, as a transport may give a freed id out again.
-    public static NetworkConnectionToClient AddExtraConnection()
+    // Its connection id follows the place it connects from, as a transport that takes the id from the remote end:
+    // the same place gets its id again, a new place the next one.
+    public static NetworkConnectionToClient AddExtraConnection(string address)
     {
         if (!active)
         {
             Debug.LogError("AddExtraConnection: the server is not active.");
             return null;
         }
-        int id = 1;
-        while (connections.ContainsKey(id))
+        if (!addressIds.TryGetValue(address, out int id))
         {
-            id++;
+            addressIds[address] = id = addressIds.Count + 1;
         }
-        var conn = new NetworkConnectionToClient(id, $"10.0.0.{id}");
+        var conn = new NetworkConnectionToClient(id, address);
         connections[id] = conn;
         OnConnectedEvent?.Invoke(conn);
         return conn;
@@ -531,5 +532,6 @@ public static class NetworkServer
         aoi = null;
         OnConnectedEvent = null;
         OnDisconnectedEvent = null;
+        addressIds.Clear();
     }
 }
