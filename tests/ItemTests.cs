@@ -78,29 +78,22 @@ public class ItemTests : Game
     }
 
     [Fact]
-    public void UsingAHealItemHealsAndUsesItUpAndAnEquipItemStays()
+    public void UsingAHealItemHealsAndUsesItUpAndAnEquipItemStaysAndUseEndsTheSelection()
     {
         TargetHealth health = Player.GetComponent<TargetHealth>();
         health.currentHealth = 50;
         Inventory.AddItem("health_potion");
+        Inventory.AddItem("watchplant_leaf");
         Inventory.AddItem("wooden_sword");
-        Run("key i", "click slot0", "click useButton", "click slot1", "click useButton");
+        // Use ends the selection: the next click selects the sword instead of moving the leaf onto it
+        string screen = Run("key i", "click slot0", "click useButton", "click slot1", "click useButton", "click slot2", "click useButton", "screen");
         Assert.Equal(75, health.currentHealth);
         Assert.Contains(Object.FindObjectsOfType<Transform>(), shown => shown.name == "heal 25");
         Assert.Equal(0, Inventory.CountItem("health_potion"));
         Assert.Equal(1, Inventory.CountItem("wooden_sword"));
         Assert.Contains("Equipped Wooden Sword in slot weapon", logs);
-    }
-
-    [Fact]
-    public void UseEndsTheSelectionSoTheNextClickSelectsInsteadOfMoving()
-    {
-        Inventory.AddItem("watchplant_leaf");
-        Inventory.AddItem("wooden_sword");
-        string screen = Run("key i", "click slot0", "click useButton", "click slot1", "click useButton", "screen");
-        Assert.Contains("Equipped Wooden Sword in slot weapon", logs);
-        Assert.Contains("slot0: Watchplant Leaf", screen);
-        Assert.Contains("slot1: Wooden Sword", screen);
+        Assert.Contains("slot1: Watchplant Leaf", screen);
+        Assert.Contains("slot2: Wooden Sword", screen);
     }
 
     [Fact]
