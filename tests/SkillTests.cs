@@ -114,6 +114,17 @@ public class SkillTests : Game
     }
 
     [Fact]
+    public void TeleportSlashHitsNothingInAnotherScene()
+    {
+        SkillsInSlots();
+        float range = ((TeleportSlashSkill)SkillData.GetSkill("teleport_slash").skillBehavior).teleportRange;
+        // From the forest's arrival (-6) she walks to 7 - range and lands where the dummy stands in the meadow
+        Run("hold d 3", "key f", "wait 0.5", System.FormattableString.Invariant($"hold d {(13 - range) / 3}"), "wait 0.3", "key 3", "wait 0.5");
+        Assert.Equal(("DarkForest", 7), (Player.scene.name, (int)System.MathF.Round(Player.transform.position.x)));
+        Assert.Equal(100, Dummy.currentHealth);
+    }
+
+    [Fact]
     public void ArrowAndTeleportStopAtTheWall()
     {
         SkillsInSlots();

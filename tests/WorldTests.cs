@@ -83,7 +83,7 @@ public class WorldTests : Game
     public void DyingShowsTheCountdownAndRespawnsInTheStartSceneAtFullHealth()
     {
         ToForest();
-        Player.GetComponent<PlayerHealth>().TakeDamage(null, 100, At);
+        Player.GetComponent<PlayerHealth>().TakeDamage(null, 100, At + Vector3.left);
         Assert.Contains("You have died...", Run("wait 0.1", "screen"));
         Assert.Equal((false, "GreenMeadow", new Vector3(0, 1, 0)), (Player.activeSelf, Player.scene.name, At));
         var texts = new List<string>();
@@ -94,6 +94,12 @@ public class WorldTests : Game
         }
         Assert.Equal(new[] { 5, 4, 3, 2, 1 }.Select(n => $"You will respawn in {n} seconds"), texts.Distinct());
         Assert.Equal((true, 100f), (Player.activeSelf, Player.GetComponent<PlayerHealth>().currentHealth));
+
+        // The killing blow's knockback is over: she stands still and can be hurt again
+        float x = At.x;
+        Run("wait 1");
+        Player.GetComponent<PlayerHealth>().TakeDamage(null, 10, At);
+        Assert.Equal((x, 90f), (At.x, Player.GetComponent<PlayerHealth>().currentHealth));
     }
 
     [Fact]
@@ -139,9 +145,21 @@ public class WorldTests : Game
     }
 
     [Fact]
+    public void SlimesThatLoseTheirTargetComeToRestOnTheGround()
+    {
+        ToForest();
+        Run("hold d 3.67", "hold a 3", "wait 1");
+        Vector3[] resting = Object.FindObjectsOfType<MonsterController>().Select(s => s.transform.position).ToArray();
+        Run("wait 10");
+        Assert.Equal(resting, Object.FindObjectsOfType<MonsterController>().Select(s => s.transform.position));
+    }
+
+    [Fact]
     public void WatchplantCountsSlowPassesAndClosesOnRunningOrJumping()
     {
         var plant = Find<Watchplant>("Watchplant");
+        JoinBob();
+        Run("as Bob /teleportto -14 0.9", "wait 0.2");
         Say("/setflagint quest1.watchplants_passed 0");
         Run("hold a 3.3", "hold leftShift+a 4.4");
         Assert.Equal(1, Passed);

@@ -1,10 +1,11 @@
-// Stand-in for the 2D colliders (Unity): axis-aligned world boxes from position, offset, size or radius and scale. Written from the project's callers.
+// Stand-in for the 2D colliders and PhysicsMaterial2D (Unity): axis-aligned world boxes from position, offset, size or radius and scale, with a friction. Written from the project's callers.
 namespace UnityEngine
 {
     public abstract class Collider2D : Behaviour
     {
         public Vector2 offset;
         public bool isTrigger;
+        public PhysicsMaterial2D sharedMaterial;
 
         static Collider2D()
         {
@@ -34,6 +35,11 @@ namespace UnityEngine
         }
 
         internal abstract Vector2 HalfSize(Vector2 scale);
+    }
+
+    public class PhysicsMaterial2D : Object
+    {
+        public float friction = 0.4f;
     }
 
     public class BoxCollider2D : Collider2D

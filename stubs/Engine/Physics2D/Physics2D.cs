@@ -1,5 +1,4 @@
 // Stand-in for Physics2D, PhysicsScene2D and RaycastHit2D (Unity): gravity and the queries, by world boxes and layer masks. Written from the project's callers.
-using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -31,6 +30,20 @@ namespace UnityEngine
         {
             return PhysicsWorld.Raycast(handle, origin, direction, distance, layerMask);
         }
+
+        // Fills results with up to its length of the colliders touching the circle; returns how many.
+        public int OverlapCircle(Vector2 point, float radius, Collider2D[] results, int layerMask)
+        {
+            int count = 0;
+            foreach (Collider2D c in PhysicsWorld.Colliders(handle))
+            {
+                if (count < results.Length && PhysicsWorld.InMask(c, layerMask) && (c.Box.Clamp(point) - point).sqrMagnitude <= radius * radius)
+                {
+                    results[count++] = c;
+                }
+            }
+            return count;
+        }
     }
 
     public static class PhysicsSceneExtensions2D
@@ -41,7 +54,6 @@ namespace UnityEngine
         }
     }
 
-    // The static queries stand for the default physics scene, which here holds every loaded scene.
     public static class Physics2D
     {
         public static Vector2 gravity = new Vector2(0f, -9.81f);
@@ -50,19 +62,6 @@ namespace UnityEngine
         public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
         {
             PhysicsWorld.Ignore(collider1, collider2, ignore);
-        }
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
-        {
-            List<Collider2D> hits = new List<Collider2D>();
-            foreach (Collider2D c in PhysicsWorld.Colliders(null))
-            {
-                if (PhysicsWorld.InMask(c, layerMask) && (c.Box.Clamp(point) - point).sqrMagnitude <= radius * radius)
-                {
-                    hits.Add(c);
-                }
-            }
-            return hits.ToArray();
         }
     }
 }

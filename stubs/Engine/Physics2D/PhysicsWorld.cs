@@ -177,6 +177,7 @@ namespace UnityEngine
             {
                 bool landed = false;
                 float landY = 0f;
+                float friction = 0f;
                 Vector2 move = next - pos;
                 for (int i = 0; i < all.Count; i++)
                 {
@@ -203,18 +204,28 @@ namespace UnityEngine
                             {
                                 landed = true;
                                 landY = y;
+                                friction = Mathf.Sqrt(Friction(own) * Friction(ground));
                             }
                         }
                     }
                 }
+                // Resting on the ground: friction slows the body, as Unity's contact solver does before it moves it.
                 if (landed)
                 {
                     next.y = landY;
                     v.y = 0f;
+                    v.x -= Mathf.Sign(v.x) * Mathf.Min(Mathf.Abs(v.x), friction * -Physics2D.gravity.y * body.gravityScale * dt);
+                    next.x = pos.x + v.x * dt;
                 }
             }
             body.linearVelocity = v;
             body.position = next;
+        }
+
+        // A collider's friction: its material's, else Unity's default material's.
+        static float Friction(Collider2D c)
+        {
+            return c.sharedMaterial != null ? c.sharedMaterial.friction : 0.4f;
         }
 
         // Both objects hear of each other (and a body's object of its child colliders).

@@ -56,6 +56,7 @@ public class PlayerHealth : TargetHealth
     [Server]
     public void RespawnPlayer()
     {
+        isKnockback = false;
         gameObject.SetActive(true);
 
         TargetRpcPlayerRespawned(connectionToClient);

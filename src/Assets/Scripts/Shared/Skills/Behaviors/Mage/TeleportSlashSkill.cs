@@ -28,9 +28,10 @@ public class TeleportSlashSkill : SkillBehavior
         
         // Find all potential targets at the teleport destination
         Vector2 teleportDestination = GetTeleportDestination(caster);
-        Collider2D[] hitColliders = Physics2D.OverlapCircleAll(teleportDestination, slashRadius, targetLayerMask);
+        Collider2D[] hitColliders = new Collider2D[32];
+        int hitCount = caster.gameObject.scene.GetPhysicsScene2D().OverlapCircle(teleportDestination, slashRadius, hitColliders, targetLayerMask);
         
-        foreach (Collider2D collider in hitColliders)
+        foreach (Collider2D collider in hitColliders[..hitCount])
         {
             NetworkIdentity networkIdentity = collider.GetComponent<NetworkIdentity>();
             if (networkIdentity != null && networkIdentity != caster && networkIdentity.GetComponent<TargetHealth>() != null)
