@@ -200,6 +200,22 @@ public class WorldTests : Game
     }
 
     [Fact]
+    public void GuardCorrectsAfterFiveViolationsAndKicksAfterTen()
+    {
+        Transform bob = JoinBob().transform;
+        var guard = Object.FindObjectOfType<NetworkMovementGuard>();
+        bob.position += Vector3.right;
+        for (int i = 0; i < 11; i++)
+        {
+            guard.RegisterPlayerPosition(1, new Vector3(i * 0.1f, 0, 0), new Vector2(25, 0), false);
+            Run("wait 0.02");
+            Assert.Equal(i < 5 ? 1 : 0, i < 10 ? bob.position.x : 0);
+        }
+        Assert.Contains("[NetworkMovementGuard] Player 1 kicked for cheating: Speed hack detected: 25.00 > 20.00", logs);
+        Assert.False(NetworkServer.connections.ContainsKey(1));
+    }
+
+    [Fact]
     public void WaterBobsInItsFigure()
     {
         Run("wait 1");
@@ -209,7 +225,7 @@ public class WorldTests : Game
     }
 }
 
-/// Issue 12: the dedicated server (-batchmode) checks its players' movement.
+/// The dedicated server (-batchmode) checks its players' movement.
 public class DedicatedServerTests : Game
 {
     public DedicatedServerTests() : base(true)
