@@ -112,9 +112,9 @@ namespace OddSpell.Example
         static string Join(string email, string password)
         {
             NetworkConnectionToClient conn = NetworkServer.AddExtraConnection(email);
-            conn.SendFromClient(new ApiAuthenticator.AuthRequestMessage { email = email, password = password });
+            conn?.SendFromClient(new ApiAuthenticator.AuthRequestMessage { email = email, password = password });
             EngineLoop.Run(0.5f);
-            return conn.identity != null ? null : $"{email} could not join.";
+            return conn?.identity != null ? null : $"{email} could not join.";
         }
 
         /// A player (by character name) sends chat TEXT, or with `cmd Component.Method ARGS` calls one of their

@@ -6,7 +6,15 @@ Host.Start();
 string line;
 while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
 {
-    string output = Host.Execute(line);
+    string output;
+    try
+    {
+        output = Host.Execute(line);
+    }
+    catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+    {
+        output = $"Could not read step: {line} ({e.Message})";
+    }
     if (!string.IsNullOrEmpty(output))
     {
         Console.WriteLine(output);

@@ -80,6 +80,17 @@ public class WorldTests : Game
     }
 
     [Fact]
+    public void WallsAtTheLevelsEndsHoldThePlayerOnTheGround()
+    {
+        Run("hold a 11");
+        Assert.Equal(new Vector3(-29.6f, 0.9f, 0), At);
+        Say("/teleportto 0 1");
+        ToForest();
+        Run("hold d 13");
+        Assert.Equal(new Vector3(29.6f, 0.9f, 0), At);
+    }
+
+    [Fact]
     public void DyingShowsTheCountdownAndRespawnsInTheStartSceneAtFullHealth()
     {
         ToForest();

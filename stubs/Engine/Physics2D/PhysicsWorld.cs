@@ -218,6 +218,45 @@ namespace UnityEngine
                     next.x = pos.x + v.x * dt;
                 }
             }
+            // Walls: a solid collider of this body stops at the side of a static solid collider it walks into.
+            if (dynamic && v.x != 0f)
+            {
+                float dx = next.x - pos.x;
+                float dy = next.y - pos.y;
+                for (int i = 0; i < all.Count; i++)
+                {
+                    if (all[i].isTrigger || bodies[i] != body)
+                    {
+                        continue;
+                    }
+                    Aabb box = all[i].Box;
+                    for (int j = 0; j < all.Count; j++)
+                    {
+                        Collider2D wall = all[j];
+                        if (wall.isTrigger || !IsStatic(bodies[j])
+                            || wall.gameObject.scene.handle != all[i].gameObject.scene.handle || ignored.Contains(Key(all[i], wall)))
+                        {
+                            continue;
+                        }
+                        Aabb g = wall.Box;
+                        if (box.min.y + dy >= g.max.y - Skin || box.max.y + dy <= g.min.y + Skin)
+                        {
+                            continue;
+                        }
+                        if (dx > 0f && box.max.x <= g.min.x + Skin && box.max.x + dx > g.min.x)
+                        {
+                            dx = g.min.x - box.max.x;
+                            v.x = 0f;
+                        }
+                        else if (dx < 0f && box.min.x >= g.max.x - Skin && box.min.x + dx < g.max.x)
+                        {
+                            dx = g.max.x - box.min.x;
+                            v.x = 0f;
+                        }
+                    }
+                }
+                next.x = pos.x + dx;
+            }
             body.linearVelocity = v;
             body.position = next;
         }
