@@ -179,33 +179,19 @@ namespace UnityEngine
                 float landY = 0f;
                 float friction = 0f;
                 Vector2 move = next - pos;
-                for (int i = 0; i < all.Count; i++)
+                foreach ((Collider2D own, Collider2D ground) in SolidPairs(body, all, bodies))
                 {
-                    Collider2D own = all[i];
-                    if (own.isTrigger || bodies[i] != body)
-                    {
-                        continue;
-                    }
                     Aabb box = own.Box;
-                    for (int j = 0; j < all.Count; j++)
+                    Aabb g = ground.Box;
+                    if (box.min.y >= g.max.y - Skin && box.min.y + move.y < g.max.y
+                        && box.min.x + move.x < g.max.x && box.max.x + move.x > g.min.x)
                     {
-                        Collider2D ground = all[j];
-                        if (ground.isTrigger || !IsStatic(bodies[j])
-                            || ground.gameObject.scene.handle != own.gameObject.scene.handle || ignored.Contains(Key(own, ground)))
+                        float y = pos.y + g.max.y - box.min.y;
+                        if (!landed || y > landY)
                         {
-                            continue;
-                        }
-                        Aabb g = ground.Box;
-                        if (box.min.y >= g.max.y - Skin && box.min.y + move.y < g.max.y
-                            && box.min.x + move.x < g.max.x && box.max.x + move.x > g.min.x)
-                        {
-                            float y = pos.y + g.max.y - box.min.y;
-                            if (!landed || y > landY)
-                            {
-                                landed = true;
-                                landY = y;
-                                friction = Mathf.Sqrt(Friction(own) * Friction(ground));
-                            }
+                            landed = true;
+                            landY = y;
+                            friction = Mathf.Sqrt(Friction(own) * Friction(ground));
                         }
                     }
                 }
@@ -223,42 +209,49 @@ namespace UnityEngine
             {
                 float dx = next.x - pos.x;
                 float dy = next.y - pos.y;
-                for (int i = 0; i < all.Count; i++)
+                foreach ((Collider2D own, Collider2D wall) in SolidPairs(body, all, bodies))
                 {
-                    if (all[i].isTrigger || bodies[i] != body)
+                    Aabb box = own.Box;
+                    Aabb g = wall.Box;
+                    if (box.min.y + dy >= g.max.y - Skin || box.max.y + dy <= g.min.y + Skin)
                     {
                         continue;
                     }
-                    Aabb box = all[i].Box;
-                    for (int j = 0; j < all.Count; j++)
+                    if (dx > 0f && box.max.x <= g.min.x + Skin && box.max.x + dx > g.min.x)
                     {
-                        Collider2D wall = all[j];
-                        if (wall.isTrigger || !IsStatic(bodies[j])
-                            || wall.gameObject.scene.handle != all[i].gameObject.scene.handle || ignored.Contains(Key(all[i], wall)))
-                        {
-                            continue;
-                        }
-                        Aabb g = wall.Box;
-                        if (box.min.y + dy >= g.max.y - Skin || box.max.y + dy <= g.min.y + Skin)
-                        {
-                            continue;
-                        }
-                        if (dx > 0f && box.max.x <= g.min.x + Skin && box.max.x + dx > g.min.x)
-                        {
-                            dx = g.min.x - box.max.x;
-                            v.x = 0f;
-                        }
-                        else if (dx < 0f && box.min.x >= g.max.x - Skin && box.min.x + dx < g.max.x)
-                        {
-                            dx = g.max.x - box.min.x;
-                            v.x = 0f;
-                        }
+                        dx = g.min.x - box.max.x;
+                        v.x = 0f;
+                    }
+                    else if (dx < 0f && box.min.x >= g.max.x - Skin && box.min.x + dx < g.max.x)
+                    {
+                        dx = g.max.x - box.min.x;
+                        v.x = 0f;
                     }
                 }
                 next.x = pos.x + dx;
             }
             body.linearVelocity = v;
             body.position = next;
+        }
+
+        // Each solid collider of this body with each static solid collider of its scene that it doesn't ignore.
+        static IEnumerable<(Collider2D, Collider2D)> SolidPairs(Rigidbody2D body, List<Collider2D> all, Rigidbody2D[] bodies)
+        {
+            for (int i = 0; i < all.Count; i++)
+            {
+                if (all[i].isTrigger || bodies[i] != body)
+                {
+                    continue;
+                }
+                for (int j = 0; j < all.Count; j++)
+                {
+                    if (!all[j].isTrigger && IsStatic(bodies[j]) && all[j].gameObject.scene.handle == all[i].gameObject.scene.handle
+                        && !ignored.Contains(Key(all[i], all[j])))
+                    {
+                        yield return (all[i], all[j]);
+                    }
+                }
+            }
         }
 
         // A collider's friction: its material's, else Unity's default material's.
