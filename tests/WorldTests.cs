@@ -67,7 +67,8 @@ public class WorldTests : Game
     [Fact]
     public void PortalsLeadToEachOthersSceneOnlyFromInsideAndNotTwiceWithinTwoSeconds()
     {
-        Assert.Contains("Portal: Dark Forest", Run("hold d 2", "key f", "wait 0.5", "screen"));
+        // After 0.1 s more, the 0.2 s movement check falls inside the first trip's scene change.
+        Assert.Contains("Portal: Dark Forest", Run("wait 0.1", "hold d 2", "key f", "wait 0.5", "screen"));
         Run("hold d 1", "key f", "wait 0.5");
         Assert.Equal(("DarkForest", -6f), (Player.scene.name, At.x));
         Assert.Contains("Portal: Green Meadow", Run("screen"));
@@ -77,6 +78,7 @@ public class WorldTests : Game
         Assert.Equal("DarkForest", Player.scene.name);
         Run("wait 1.5", "key f", "wait 0.5");
         Assert.Equal(("GreenMeadow", 6f), (Player.scene.name, At.x));
+        Assert.DoesNotContain(logs, log => log.Contains("Exception"));
     }
 
     [Fact]

@@ -310,6 +310,7 @@ public static class NetworkServer
 
     // ---- spawning ----
     // OnStartServer on every spawn; OnStartClient and OnStartLocalPlayer once per object (host client).
+    // Spawn activates the object and UnSpawn leaves it inactive, so its coroutines stop in between.
     public static void Spawn(GameObject obj, NetworkConnectionToClient ownerConnection = null)
     {
         if (!active)
@@ -331,6 +332,7 @@ public static class NetworkServer
         {
             identity.connectionToClient = ownerConnection;
         }
+        obj.SetActive(true);
         identity.netId = nextNetId++;
         identity.isServer = true;
         spawned[identity.netId] = identity;
@@ -353,6 +355,7 @@ public static class NetworkServer
         if (obj != null && obj.TryGetComponent(out NetworkIdentity identity))
         {
             Unspawn(identity, false);
+            obj.SetActive(false);
         }
     }
 
