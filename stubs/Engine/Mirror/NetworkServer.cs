@@ -407,7 +407,7 @@ public static class NetworkServer
     internal static void OnIdentityDestroyed(NetworkIdentity identity) => Unspawn(identity, true);
 
     // Spawns the scene objects (NetworkIdentities that scene builders made): the active ones, and the inactive ones
-    // of the active scene, which it activates as Mirror does. Scenes loaded while the server runs get theirs spawned too.
+    // of the active scene, which Spawn activates as Mirror does. Scenes loaded while the server runs get theirs spawned too.
     public static bool SpawnObjects()
     {
         if (!active)
@@ -452,7 +452,6 @@ public static class NetworkServer
         {
             identity.sceneId = nextSceneId++;
         }
-        identity.gameObject.SetActive(true);
         Spawn(identity.gameObject);
     }
 
