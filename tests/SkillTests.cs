@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -46,6 +47,14 @@ public class SkillTests : Game
         Relog();
         string screen = Run("key k", "screen");
         Assert.Equal(3, Regex.Matches(screen, "skill-name: (Magic Arrow|Strength Buff|Teleport Slash)").Count);
+
+        // A saved skill that is no longer in the skill resources is dropped; the rest still load
+        Host.Stop();
+        string save = Path.Combine(Application.persistentDataPath, "characters", "char-1.json");
+        File.WriteAllText(save, File.ReadAllText(save).Replace("magic_arrow", "retired_arrow"));
+        Host.Start();
+        LogIn();
+        Assert.Equal(2, Regex.Matches(Run("key k", "screen"), "skill-name: (Strength Buff|Teleport Slash)").Count);
     }
 
     [Fact]

@@ -12,7 +12,10 @@ public class CastableSkillConverter : JsonConverter<CastableSkill>
 
         string skillId = obj.Value<string>("skillId");
         double cooldownSecondsRemaining = obj.Value<double>("cooldownSecondsRemaining");
-        SkillData skillData = SkillData.GetSkill(skillId);
+        if (!SkillData.TryGetSkill(skillId, out SkillData skillData))
+        {
+            return null; // no longer in the skill resources: dropped when the progress is read
+        }
 
         if (cooldownSecondsRemaining > skillData.cooldownTime)
         {

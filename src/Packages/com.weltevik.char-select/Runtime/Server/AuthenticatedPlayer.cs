@@ -41,6 +41,7 @@ public class AuthenticatedPlayer
         if (File.Exists(SavePath))
         {
             progress = JsonConvert.DeserializeObject<Progress>(File.ReadAllText(SavePath));
+            progress.skills.RemoveAll(skill => skill == null);
         }
         selectedCharacter.Flags = progress.flags;
     }
