@@ -68,6 +68,18 @@ public class PartyTests : Game
         Assert.Contains("Meadow Finds 2/3 (67%)", Run("screen"));
         Assert.Contains("collectibleDescription: A feather of a bird rarely seen.", Run("click Blue Feather", "screen"));
         Assert.Contains("collectibleDescription: ???", Run("click ???", "screen"));
+
+        // An item marked discovered, then undiscovered again, reports and shows that when pressed
+        CollectionManager.TryGetCollectible("old_coin", out CollectibleData coin);
+        var item = new CollectibleItem(coin, false);
+        bool? selected = null;
+        item.OnCollectibleSelected += (data, discovered) => selected = discovered;
+        item.SetDiscovered(true);
+        item.SendEvent(new PointerDownEvent());
+        Assert.True(selected);
+        item.SetDiscovered(false);
+        item.SendEvent(new PointerDownEvent());
+        Assert.Equal((false, "???"), (selected.Value, item.Q<Label>().text));
     }
 
     [Fact]

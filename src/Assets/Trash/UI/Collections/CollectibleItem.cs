@@ -4,7 +4,7 @@ using UnityEngine.UIElements;
 public class CollectibleItem : VisualElement
 {
     private readonly CollectibleData data;
-    private readonly bool isDiscovered;
+    private bool isDiscovered;
     private VisualElement iconElement;
     private Label nameLabel;
 
@@ -74,6 +74,7 @@ public class CollectibleItem : VisualElement
     {
         if (discovered != isDiscovered)
         {
+            isDiscovered = discovered;
             if (discovered)
             {
                 AddToClassList("discovered");
@@ -90,6 +91,10 @@ public class CollectibleItem : VisualElement
                 }
 
                 nameLabel.text = data.displayName;
+            }
+            else
+            {
+                PopulateData();
             }
         }
     }
