@@ -280,14 +280,14 @@ namespace UI.Controls
                 style.top = screenHeight - resolvedStyle.height;
             }
             
-            if (resolvedStyle.left + resolvedStyle.width > screenWidth)
+            if (style.left.value.value + resolvedStyle.width > screenWidth)
             {
-                style.width = screenWidth - resolvedStyle.left;
+                style.width = screenWidth - style.left.value.value;
             }
             
-            if (resolvedStyle.top + resolvedStyle.height > screenHeight)
+            if (style.top.value.value + resolvedStyle.height > screenHeight)
             {
-                style.height = screenHeight - resolvedStyle.top;
+                style.height = screenHeight - style.top.value.value;
             }
         }
     }

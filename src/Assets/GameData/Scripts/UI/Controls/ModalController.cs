@@ -47,7 +47,7 @@ public class ModalController : MonoBehaviour
         var messageLabel = new Label(message);
 
         var okButton = new Button(() => {
-            window.Hide();
+            window.RemoveFromHierarchy();
             onOk?.Invoke();
         }) { text = "OK" };
         okButton.AddToClassList("button");
@@ -71,13 +71,13 @@ public class ModalController : MonoBehaviour
         buttonContainer.style.flexDirection = FlexDirection.Row;
 
         var noButton = new Button(() => {
-            window.Hide();
+            window.RemoveFromHierarchy();
             onNo?.Invoke();
         }) { text = noText };
         noButton.AddToClassList("button");
 
         var yesButton = new Button(() => {
-            window.Hide();
+            window.RemoveFromHierarchy();
             onYes?.Invoke();
         }) { text = yesText };
         yesButton.AddToClassList("button");
@@ -105,13 +105,13 @@ public class ModalController : MonoBehaviour
         buttonContainer.style.flexDirection = FlexDirection.Row;
 
         var okButton = new Button(() => {
-            window.Hide();
+            window.RemoveFromHierarchy();
             onOk?.Invoke(inputField.value);
         }) { text = "OK" };
         okButton.AddToClassList("button");
 
         var cancelButton = new Button(() => {
-            window.Hide();
+            window.RemoveFromHierarchy();
             onCancel?.Invoke();
         }) { text = "Cancel" };
         cancelButton.AddToClassList("button");
