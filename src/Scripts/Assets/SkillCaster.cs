@@ -99,7 +99,7 @@ public class SkillCaster : NetworkBehaviour
         skill.skillBehavior.OnServerCastFinish(netIdentity, targets, skill, context);
         RpcClientCastFinish(skill.skillId, targets);
 
-        StartCoroutine(EffectRoutine(skill, targets, context));
+        castCoroutine = StartCoroutine(EffectRoutine(skill, targets, context));
     }
 
     private IEnumerator EffectRoutine(SkillData skill, List<NetworkIdentity> targets, SkillCastContext context)

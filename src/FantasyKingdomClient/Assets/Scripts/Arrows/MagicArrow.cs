@@ -11,9 +11,9 @@ public class MagicArrow : Arrow
     [SerializeField] GameObject magicHitEffectPrefab;
     
 
-    [SyncVar]
+    [SyncVar(hook = nameof(OnGlowColorChanged))]
     private Color glowColor = Color.cyan;
-    [SyncVar]
+    [SyncVar(hook = nameof(OnGlowIntensityChanged))]
     private float glowIntensity = 1.5f;
 
     public override void OnStartClient()
@@ -31,6 +31,16 @@ public class MagicArrow : Arrow
         {
             UpdateGlowVisuals();
         }
+    }
+
+    private void OnGlowColorChanged(Color oldColor, Color newColor)
+    {
+        UpdateGlowVisuals();
+    }
+
+    private void OnGlowIntensityChanged(float oldIntensity, float newIntensity)
+    {
+        UpdateGlowVisuals();
     }
 
     private void UpdateGlowVisuals()

@@ -141,17 +141,17 @@ public class StrengthBuffSkill : SkillBehavior
             
             // Destroy icon after duration
             Object.Destroy(buffIcon, duration);
+        }
             
-            // Create buff end effect when expiring
-            MonoBehaviour monoBehaviour = target.GetComponent<MonoBehaviour>();
-            if (monoBehaviour != null)
-            {
-                monoBehaviour.StartCoroutine(ShowBuffEndEffect(target.transform.position, duration));
-            }
+        // Create buff end effect when expiring
+        MonoBehaviour monoBehaviour = target.GetComponent<MonoBehaviour>();
+        if (monoBehaviour != null)
+        {
+            monoBehaviour.StartCoroutine(ShowBuffEndEffect(target.transform, duration));
         }
     }
     
-    private IEnumerator ShowBuffEndEffect(Vector3 position, float delay)
+    private IEnumerator ShowBuffEndEffect(Transform target, float delay)
     {
         yield return new WaitForSeconds(delay);
         
@@ -159,7 +159,7 @@ public class StrengthBuffSkill : SkillBehavior
         {
             GameObject effect = Object.Instantiate(
                 buffEndEffectPrefab,
-                position,
+                target.position,
                 Quaternion.identity
             );
             
