@@ -97,7 +97,7 @@ public class FlagValue : IEquatable<FlagValue>
 
     public override string ToString()
     {
-        return Value.ToString();
+        return Value?.ToString();
     }
 
     internal void JsonWrite(JsonWriter writer, JsonSerializer serializer)
@@ -211,7 +211,7 @@ public class FlagValue : IEquatable<FlagValue>
         {
             FlagType.Bool => (object)boolValue,
             FlagType.Int => intValue,
-            FlagType.Float => floatValue,
+            FlagType.Float => 0, // floats are equal within a tolerance (see Equals), so they share a hash
             FlagType.String => stringValue,
             _ => 0
         });
