@@ -117,6 +117,7 @@ public partial class SkillListItem : VisualElement
         }
         else
         {
+            skillIcon.sprite = null;
             skillIcon.style.backgroundColor = new StyleColor(new Color(0.5f, 0.5f, 0.5f));
         }
 
