@@ -129,6 +129,11 @@ public class DialogueTests : Game
         var handler = Player.GetComponent<PlayerDialogueServerHandler>();
         handler.CmdRequestNextNode(Guide, 0);
         handler.CmdRequestStartDialogue(Guide);
+        handler.CmdRequestStartDialogue(null);
+        handler.CmdRequestStartDialogue(Player.GetComponent<NetworkIdentity>());
+        Assert.Equal(3, logs.Count(l => l.Contains("cannot start a dialogue")));
+        Run("hold d 1.3");
+        handler.CmdRequestStartDialogue(Guide);
         handler.CmdRequestNextNode(Player.GetComponent<NetworkIdentity>(), 0);
         handler.CmdRequestNextNode(Guide, 5);
         handler.CmdRequestNextNode(Guide, null);

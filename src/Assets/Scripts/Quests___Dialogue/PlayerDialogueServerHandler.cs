@@ -10,7 +10,12 @@ public class PlayerDialogueServerHandler : NetworkBehaviour
     [Command]
     public void CmdRequestStartDialogue(NetworkIdentity npc)
     {
-        var interaction = npc.GetComponent<NPCInteraction>();
+        var interaction = npc != null ? npc.GetComponent<NPCInteraction>() : null;
+        if (interaction == null || Vector3.Distance(transform.position, npc.transform.position) > 3)
+        {
+            Debug.LogWarning($"Player {name} cannot start a dialogue with {npc?.name}");
+            return;
+        }
         StartDialogue(npc, interaction.GetDialogueForPlayer(GetComponent<QuestManager>()));
     }
 
