@@ -4,6 +4,7 @@ using Decay.Dialogue;
 using Mirror;
 using OddSpell.Example;
 using UnityEngine;
+using UnityEngine.UIElements;
 using Xunit;
 
 /// <summary>
@@ -72,6 +73,7 @@ public class DialogueTests : Game
         Run("key escape");
         Chat("/setflagint quest1.watchplants_passed 3");
         Assert.Contains("Task completed: Pass the watchplants", Run("screen"));
+        Assert.Equal(new[] { "task-status-icon", "completed" }, UIGroupManager.Instance.GetComponent<UIDocument>().rootVisualElement.Q("task-status-icon").GetClasses());
         Assert.Contains("quest-status: Progress: 1/2", Run("key l", "screen"));
         Run("key escape");
 
@@ -90,6 +92,7 @@ public class DialogueTests : Game
         Host.Start();
         LogIn();
         Assert.True(Quests.IsQuestCompleted("quest1"));
+        Assert.Same(Quests, QuestManager.LocalInstance);
         Assert.All(Quests.states.Single().taskStates, t => Assert.True(t.isCompleted));
     }
 
@@ -104,6 +107,12 @@ public class DialogueTests : Game
         MonsterController.ReportMonsterKilled("slime", Player.GetComponent<NetworkIdentity>());
         Assert.True(Quests.IsQuestCompleted("quest2"));
 
+        var tasks = QuestData.GetQuest("quest3").tasks;
+        tasks.Reverse();
+        Host.Stop();
+        Host.Start();
+        LogIn();
+        tasks.Reverse();
         Player.GetComponent<PlayerInventory>().AddItem("watchplant_leaf");
         Assert.True(Quests.IsQuestTaskCompleted("quest3", "leaf"));
     }
@@ -112,8 +121,9 @@ public class DialogueTests : Game
     public void LeafByTheWatchplantDoesTheLeafTaskAndTheGuideHandsInTheQuest()
     {
         Quests.AcceptQuest("quest1");
-        Flags.SetFlag("quest1.watchplants_passed", 3);
         Flags.SetFlag("quest1.reported", true);
+        Assert.False(Quests.IsQuestTaskCompleted("quest1", "report"));
+        Flags.SetFlag("quest1.watchplants_passed", 3);
         Run("hold d 1.3");
         Talk("Any work for me?", "Continue");
         Assert.Contains("Task completed: Find a watchplant leaf", Run("hold a 7", "key g", "wait 1", "screen"));

@@ -114,7 +114,11 @@ public class QuestUI : UIGroupBindable
         QuestListItem item = new(questState);
         item.OnQuestStateSelected += QuestItem_OnQuestStateSelected;
         questListItems[questState.questId] = item;
-        questList.Add(item);
+        if (tabState.CurrentTab == "active" && !questState.isCompleted ||
+            tabState.CurrentTab == "completed" && questState.isCompleted)
+        {
+            questList.Add(item);
+        }
     }
 
     private void QuestItem_OnQuestStateSelected(QuestState questState)
@@ -163,10 +167,9 @@ public class QuestUI : UIGroupBindable
         // Show task states
         for (int i = 0; i < questState.taskStates.Count; i++)
         {
-            if (i >= questData.tasks.Count) break;
-
             QuestTaskState taskState = questState.taskStates[i];
-            QuestTaskData taskData = questData.tasks[i];
+            QuestTaskData taskData = questData.tasks.FirstOrDefault(t => t.taskId == taskState.taskId);
+            if (taskData == null) continue;
 
             QuestTaskItem taskItem = new(questState, taskState, taskData);
             taskItems[taskState.taskId] = taskItem;

@@ -26,6 +26,8 @@ public class QuestManager : NetworkBehaviour
     {
         if (!isClient) return;
 
+        LocalInstance = this; // isLocalPlayer is not yet set in Awake
+
         questsMenuAction = InputSystem.actions.FindAction("QuestsToggle");
         questsMenuAction.performed += QuestsMenuToggle_performed;
         QuestUI.Instance.ResetQuests();
@@ -163,17 +165,17 @@ public class QuestManager : NetworkBehaviour
         for (int i = 0; i < questData.tasks.Count; i++)
         {
             var taskData = questData.tasks[i];
-            if (questState.taskStates.Count <= i)
+            var taskState = questState.taskStates.FirstOrDefault(t => t.taskId == taskData.taskId);
+            if (taskState == null)
             {
-                var newTaskState = new QuestTaskState
+                taskState = new QuestTaskState
                 {
                     taskId = taskData.taskId,
                     questState = questState,
                     conditionState = taskData.conditionData.InitializeState()
                 };
-                questState.taskStates.Add(newTaskState);
+                questState.taskStates.Add(taskState);
             }
-            var taskState = questState.taskStates[i];
             if (!conditionTaskMap.TryGetValue(taskData.conditionData.Type.ToString(), out var taskList))
             {
                 taskList = new List<QuestTaskStateWithConditionData>();
@@ -300,7 +302,9 @@ public class QuestManager : NetworkBehaviour
             return;
         }
         taskData.conditionData.UpdateProgressText(taskState.conditionState);
-        if (!taskState.isCompleted)
+        // In order, a task completes only after the tasks before it
+        if (!taskState.isCompleted && (questData.taskCompletionType != TaskCompletionType.InOrder ||
+            questData.tasks.TakeWhile(t => t != taskData).All(t => IsQuestTaskCompleted(questState.questId, t.taskId))))
         {
             if (taskData.conditionData.CheckCondition(taskState.conditionState))
             {
@@ -310,6 +314,13 @@ public class QuestManager : NetworkBehaviour
                     chat.SendSystemMessage("Task completed: " + taskData.title, new Color(0.3f, 0.8f, 1f));
                 }
                 CheckQuestCompletion(questState);
+                // In order, the next task may have met its condition while it waited
+                var nextTaskData = questData.tasks.SkipWhile(t => t != taskData).Skip(1).FirstOrDefault();
+                var nextTaskState = questState.taskStates.FirstOrDefault(t => t.taskId == nextTaskData?.taskId);
+                if (questData.taskCompletionType == TaskCompletionType.InOrder && nextTaskState != null)
+                {
+                    UpdateProgress(nextTaskState);
+                }
             }
         }
         var index = states.FindIndex(q => q.questId == questState.questId);
@@ -352,16 +363,18 @@ public class QuestManager : NetworkBehaviour
 
 
         bool isCompleted = false;
+        // Tasks no longer in the quest are not required
+        var taskStates = questState.taskStates.Where(t => questData.tasks.Any(d => d.taskId == t.taskId)).ToList();
 
         if (questData.taskCompletionType == TaskCompletionType.InOrder)
         {
             // Check if all tasks are completed in order
-            isCompleted = questState.taskStates.TakeWhile(t => t.isCompleted).Count() == questState.taskStates.Count;
+            isCompleted = taskStates.TakeWhile(t => t.isCompleted).Count() == taskStates.Count;
         }
         else
         {
             // Check if all tasks are completed in any order
-            isCompleted = questState.taskStates.All(t => t.isCompleted);
+            isCompleted = taskStates.All(t => t.isCompleted);
         }
 
 

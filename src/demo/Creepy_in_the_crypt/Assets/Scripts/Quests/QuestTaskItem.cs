@@ -80,11 +80,14 @@ public class QuestTaskItem : VisualElement
         {
             progressLabel.text = "Completed";
             progressLabel.AddToClassList("completed");
+            statusIcon.RemoveFromClassList("in-progress");
             statusIcon.AddToClassList("completed");
         }
         else
         {
             progressLabel.text = taskState.conditionState.progressText;
+            progressLabel.RemoveFromClassList("completed");
+            statusIcon.RemoveFromClassList("completed");
             statusIcon.AddToClassList("in-progress");
         }
     }
