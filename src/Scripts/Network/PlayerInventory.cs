@@ -192,8 +192,9 @@ public class PlayerInventory : NetworkBehaviour
             return;
         }
 
-        OnItemRemoved?.Invoke(slot, inventory[slot]);
+        var removedItem = inventory[slot];
         inventory.Remove(slot);
+        OnItemRemoved?.Invoke(slot, removedItem);
 
         // Remove the item from the client's local database (not the global one that could
         // share across multiple servers)

@@ -52,6 +52,7 @@ public class PlayerInventoryMonitor : NetworkBehaviour
         if (questManager == null) return;
         
         Dictionary<string, int> itemCounts = new Dictionary<string, int>();
+        itemCounts[itemChanged.itemId] = 0; // reported even when none is left
         foreach (var item in inventory.GetAllItems())
         {
             if (itemCounts.ContainsKey(item.Item.itemId))
