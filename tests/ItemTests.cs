@@ -29,7 +29,7 @@ public class ItemTests : Game
     }
 
     [Fact]
-    public void PickUpRefusesASecondRequestAndKeepsTheItemWhenTheInventoryIsFull()
+    public void PickUpRefusesAFarItemAndASecondRequestAndPutsTheItemBackWhenTheInventoryIsFull()
     {
         WorldItem item = WorldItems.Single(item => item.itemId == "health_potion");
         for (int i = 0; i < 24; i++)
@@ -37,6 +37,9 @@ public class ItemTests : Game
             Inventory.AddItem("wooden_sword");
         }
         MethodInfo request = typeof(PlayerItemCollector).GetMethod("CmdRequestPickup", BindingFlags.Instance | BindingFlags.NonPublic);
+        request.Invoke(Player.GetComponent<PlayerItemCollector>(), new object[] { item.netIdentity });
+        Assert.Contains(logs, log => log.EndsWith("is not near the player."));
+        Run("hold a 1.5");
         request.Invoke(Player.GetComponent<PlayerItemCollector>(), new object[] { item.netIdentity });
         request.Invoke(Player.GetComponent<PlayerItemCollector>(), new object[] { item.netIdentity });
         Assert.Contains(logs, log => log.EndsWith("is already being picked up."));
@@ -46,6 +49,7 @@ public class ItemTests : Game
         Assert.Contains("No empty slots available in inventory.", logs);
         Assert.True(item);
         Assert.False(item.isBeingPickedUp);
+        Assert.Equal((new Vector3(-4, 0.5f), Vector3.one), (item.transform.position, item.transform.localScale));
     }
 
     [Fact]

@@ -48,6 +48,7 @@ public class PlayerItemCollector : NetworkBehaviour
         if (!itemNetId.TryGetComponent(out WorldItem item)) return;
         if (!playerNetId.TryGetComponent(out PlayerItemCollector player)) return;
 
+        item.isBeingPickedUp = true;
         player.StartCoroutine(player.AnimatePickupAndFinalize(item));
     }
 
@@ -73,6 +74,28 @@ public class PlayerItemCollector : NetworkBehaviour
             item.transform.rotation = Quaternion.Euler(0, 0, 180f * t);
 
             yield return null;
+        }
+
+        // The server may still refuse the item (a full inventory): then it is put back as it was
+        while (item && item.isBeingPickedUp)
+        {
+            yield return null;
+        }
+
+        if (item)
+        {
+            item.transform.position = start;
+            item.transform.localScale = Vector3.one;
+            item.transform.rotation = Quaternion.identity;
+        }
+    }
+
+    [ClientRpc]
+    private void RpcCancelPickupAnimation(NetworkIdentity itemNetId)
+    {
+        if (itemNetId && itemNetId.TryGetComponent(out WorldItem item))
+        {
+            item.isBeingPickedUp = false;
         }
     }
 
@@ -100,6 +123,12 @@ public class PlayerItemCollector : NetworkBehaviour
         if (pickup.isBeingPickedUp)
         {
             Debug.LogWarning($"Pickup with ID {itemNetId} is already being picked up.");
+            return;
+        }
+
+        if (!nearbyPickups.Contains(pickup))
+        {
+            Debug.LogWarning($"Pickup with ID {itemNetId} is not near the player.");
             return;
         }
 
@@ -139,6 +168,7 @@ public class PlayerItemCollector : NetworkBehaviour
         if (!inventory.AddItem(pickup.itemId))
         {
             pickup.isBeingPickedUp = false;
+            RpcCancelPickupAnimation(pickup.netIdentity);
             return;
         }
         NetworkServer.Destroy(pickup.gameObject);
