@@ -38,10 +38,12 @@ public class PartyTests : Game
     public void InviteRulesDeclineAndALeavingLeaderHandsTheLeadOn()
     {
         Run("join bob@oddspell.test bob123", "as Bob cmd PlayerPartyHandler.CmdInviteToParty Alice",
-            "as Bob cmd PlayerPartyHandler.CmdCreateParty", "as Bob cmd PlayerPartyHandler.CmdInviteToParty Nobody");
+            "as Bob cmd PlayerPartyHandler.CmdCreateParty", "as Bob cmd PlayerPartyHandler.CmdInviteToParty Nobody",
+            "as Alice cmd PlayerPartyHandler.CmdAcceptInvite Bob");
         string screen = Run("screen");
         Assert.Contains("You are not the party leader.", screen);
         Assert.Contains("Player 'Nobody' not found.", screen);
+        Assert.Contains("You have no invite from this player.", screen);
 
         Run("as Bob cmd PlayerPartyHandler.CmdInviteToParty Alice");
         Assert.Contains("invite-text: Bob invited you to their party.", Run("screen"));

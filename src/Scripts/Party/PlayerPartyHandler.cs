@@ -10,6 +10,9 @@ public class PlayerPartyHandler : NetworkBehaviour
 {
     Party currentParty;
 
+    // The player whose invite this player may accept (server)
+    NetworkIdentity pendingInviter;
+
     InputAction partyMenuAction;
 
     public override void OnStartLocalPlayer()
@@ -127,6 +130,7 @@ public class PlayerPartyHandler : NetworkBehaviour
             return; // target already partied
         }
 
+        targetPartyHandler.pendingInviter = netIdentity;
         targetPartyHandler.TargetShowPartyInvite(target.connectionToClient, netIdentity);
     }
 
@@ -142,6 +146,12 @@ public class PlayerPartyHandler : NetworkBehaviour
     [Command]
     public void CmdAcceptInvite(NetworkIdentity inviter)
     {
+        if (inviter != pendingInviter)
+        {
+            GetComponent<ChatMessaging>().SendSystemError("You have no invite from this player.");
+            return; // not invited by this player
+        }
+
         PlayerPartyHandler inviterPartyHandler = inviter.GetComponent<PlayerPartyHandler>();
         if (inviterPartyHandler.currentParty == null)
         {
@@ -157,6 +167,7 @@ public class PlayerPartyHandler : NetworkBehaviour
 
         inviterPartyHandler.currentParty.AddMember(netIdentity);
         currentParty = inviterPartyHandler.currentParty;
+        pendingInviter = null;
     }
 
     [Command]
