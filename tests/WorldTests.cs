@@ -158,6 +158,15 @@ public class WorldTests : Game
     }
 
     [Fact]
+    public void FleeingSlimesRunAwayFromThePlayer()
+    {
+        Resources.Load<MonsterData>("Monsters/Slime").stateConfig.states[1].action = MonsterActionType.FleeFromPlayer;
+        ToForest();
+        Run("hold d 3.67", "wait 2");
+        Assert.All(Object.FindObjectsOfType<MonsterController>(), s => Assert.True(s.transform.position.x > 13));
+    }
+
+    [Fact]
     public void SlimesThatLoseTheirTargetComeToRestOnTheGround()
     {
         ToForest();

@@ -294,7 +294,7 @@ public class MonsterController : NetworkBehaviour
         }
 
         // apply movement using the hysteretic direction
-        rigidbody.linearVelocity = new Vector2(direction * Mathf.Abs(speed), rigidbody.linearVelocity.y);
+        rigidbody.linearVelocity = new Vector2(direction * speed, rigidbody.linearVelocity.y);
 
         if (!monsterData.canJump)
         {
