@@ -41,8 +41,8 @@ public class NetworkMovementGuard : NetworkBehaviour
     private Dictionary<int, List<PlayerPositionRecord>> playerPositionHistory =
         new Dictionary<int, List<PlayerPositionRecord>>();
 
-    // Track temporarily banned players (connection ID -> expiration time)
-    private Dictionary<int, float> temporaryBans = new Dictionary<int, float>();
+    // Track temporarily banned players (address -> expiration time)
+    private Dictionary<string, float> temporaryBans = new Dictionary<string, float>();
 
     // Player suspicion tracking (connection ID -> violation count)
     private Dictionary<int, int> cheatViolations = new Dictionary<int, int>();
@@ -107,7 +107,7 @@ public class NetworkMovementGuard : NetworkBehaviour
         int connectionId = conn.connectionId;
 
         // Check if player is temporarily banned
-        if (temporaryBans.TryGetValue(connectionId, out float banExpiration))
+        if (temporaryBans.TryGetValue(conn.address, out float banExpiration))
         {
             if (Time.time < banExpiration)
             {
@@ -119,7 +119,7 @@ public class NetworkMovementGuard : NetworkBehaviour
             }
 
             // Ban expired, remove it
-            temporaryBans.Remove(connectionId);
+            temporaryBans.Remove(conn.address);
         }
 
         // Initialize tracking for this player
@@ -273,7 +273,7 @@ public class NetworkMovementGuard : NetworkBehaviour
                 if (conn != null && conn.connectionId == connectionId)
                 {
                     // Apply temporary ban
-                    temporaryBans[connectionId] = Time.time + temporaryBanDuration;
+                    temporaryBans[conn.address] = Time.time + temporaryBanDuration;
                     LogWarning($"Player {connectionId} kicked for cheating: {reason}");
                     conn.Disconnect();
                     break;
@@ -314,7 +314,7 @@ public class NetworkMovementGuard : NetworkBehaviour
             }
 
             // Cleanup expired temporary bans
-            var expiredBans = new List<int>();
+            var expiredBans = new List<string>();
             foreach (var kvp in temporaryBans)
             {
                 if (Time.time > kvp.Value)
@@ -323,10 +323,10 @@ public class NetworkMovementGuard : NetworkBehaviour
                 }
             }
 
-            foreach (int connectionId in expiredBans)
+            foreach (string address in expiredBans)
             {
-                temporaryBans.Remove(connectionId);
-                Log($"Temporary ban for player {connectionId} has expired");
+                temporaryBans.Remove(address);
+                Log($"Temporary ban for player {address} has expired");
             }
         }
     }

@@ -275,6 +275,7 @@ public class MovementValidator : NetworkBehaviour
     {
         // Force correct the position
         rb.position = lastValidPosition;
+        transform.position = lastValidPosition;
 
         // Project velocity into valid ranges
         Vector2 correctedVelocity = new();
