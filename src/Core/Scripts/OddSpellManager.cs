@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using Mirror;
 using UI.Controls;
 using UnityEngine;
@@ -27,6 +28,9 @@ public class OddSpellManager : NetworkManager
     [Scene] public string startScenePath;
 
     public Vector2 startPosition;
+
+    // Scenes the server is loading, so that players entering one meanwhile wait for the same load
+    private static readonly Dictionary<string, AsyncOperation> sceneLoads = new();
 
     public override void Awake()
     {
@@ -92,7 +96,14 @@ public class OddSpellManager : NetworkManager
 
     public override void OnClientChangeScene(string newSceneName, SceneOperation sceneOperation, bool customHandling)
     {
-        // The host's client shares the server's scenes: nothing to load or unload here.
+        // The host's client shares the server's scenes: nothing to load or unload here; a remote client loads and unloads them itself.
+        if (mode == NetworkManagerMode.ClientOnly && customHandling)
+        {
+            StartCoroutine(FinishClientSceneChange(sceneOperation == SceneOperation.UnloadAdditive
+                ? SceneManager.UnloadSceneAsync(newSceneName)
+                : SceneManager.LoadSceneAsync(newSceneName, new LoadSceneParameters(LoadSceneMode.Additive, LocalPhysicsMode.Physics2D))));
+        }
+
         if (sceneOperation == SceneOperation.UnloadAdditive)
         {
             CurrentSceneName = null;
@@ -103,6 +114,13 @@ public class OddSpellManager : NetworkManager
             CurrentSceneName = scene.name;
             StartCoroutine(HandleLevelBoundsWhenPlayerIsIn(scene));
         }
+    }
+
+    private IEnumerator FinishClientSceneChange(AsyncOperation operation)
+    {
+        yield return operation;
+        NetworkClient.isLoadingScene = false;
+        OnClientSceneChanged();
     }
 
     private IEnumerator HandleLevelBoundsWhenPlayerIsIn(Scene scene)
@@ -151,7 +169,12 @@ public class OddSpellManager : NetworkManager
     {
         if (!SceneManager.GetSceneByPath(scenePath).isLoaded)
         {
-            yield return SceneManager.LoadSceneAsync(scenePath, new LoadSceneParameters(LoadSceneMode.Additive, LocalPhysicsMode.Physics2D));
+            if (!sceneLoads.TryGetValue(scenePath, out AsyncOperation load))
+            {
+                sceneLoads[scenePath] = load = SceneManager.LoadSceneAsync(scenePath, new LoadSceneParameters(LoadSceneMode.Additive, LocalPhysicsMode.Physics2D));
+            }
+            yield return load;
+            sceneLoads.Remove(scenePath);
         }
         SceneManager.MoveGameObjectToScene(player, SceneManager.GetSceneByPath(scenePath));
         player.transform.position = position;
