@@ -165,7 +165,7 @@ namespace OddSpell.Example
                 {
                     return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
                 }
-                catch (FormatException)
+                catch (Exception e) when (e is FormatException || e is OverflowException)
                 {
                     return null;
                 }

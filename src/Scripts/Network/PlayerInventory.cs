@@ -275,6 +275,12 @@ public class PlayerInventory : NetworkBehaviour
         if (targetSlotIndex == slotIndex)
             return;
 
+        if (targetSlotIndex < 0 || targetSlotIndex >= slotCount)
+        {
+            Debug.LogWarning($"Slot {targetSlotIndex} is out of range.");
+            return;
+        }
+
         if (!inventory.ContainsKey(slotIndex))
         {
             Debug.LogWarning($"No item found in slot {slotIndex}.");

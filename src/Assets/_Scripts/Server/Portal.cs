@@ -73,7 +73,7 @@ public class Portal : NetworkBehaviour
 
     private void OnTriggerExit2D(Collider2D other)
     {
-        if (isServer && other.TryGetComponent(out PlayerMovement player))
+        if (isServer && other is CapsuleCollider2D && other.TryGetComponent(out PlayerMovement player))
         {
             if (!netIdentity.observers.ContainsValue(player.connectionToClient))
             {

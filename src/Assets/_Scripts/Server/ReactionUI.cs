@@ -22,6 +22,10 @@ public class ReactionUI : MonoBehaviour
     public void ShowPrompt()
     {
         promptObject.SetActive(true);
+        if (activeReactCoroutine != null)
+        {
+            StopCoroutine(activeReactCoroutine);
+        }
         activeReactCoroutine = StartCoroutine(HideAfterInput());
     }
 

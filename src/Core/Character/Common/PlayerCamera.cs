@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 [DisallowMultipleComponent]
 public class PlayerCamera : NetworkBehaviour
 {
-    private bool EnsureExactlyOne<T>(GameObject[] gameObjects, out T component)
+    private bool EnsureExactlyOne<T>(GameObject[] gameObjects, out T component) where T : Component
     {
         if (gameObjects.Length != 1)
         {

@@ -94,7 +94,16 @@ public class ApiAuthenticator : NetworkAuthenticator
         }
         else if (request.result == UnityWebRequest.Result.ProtocolError)
         {
-            onError(JsonConvert.DeserializeObject<ApiClientErrorMessage>(request.downloadHandler.text)?.Error ?? request.error);
+            string error = request.error;
+            try
+            {
+                error = JsonConvert.DeserializeObject<ApiClientErrorMessage>(request.downloadHandler.text)?.Error ?? error;
+            }
+            catch (JsonException)
+            {
+                // not a JSON error body: keep the request's error
+            }
+            onError(error);
         }
         else
         {
