@@ -67,8 +67,7 @@ public class QuestUI : UIGroupBindable
         questList.Clear();
         foreach (QuestListItem item in questListItems.Values)
         {
-            if (tabState.CurrentTab == "active" && !item.State.isCompleted ||
-                tabState.CurrentTab == "completed" && item.State.isCompleted)
+            if (IsInCurrentTab(item.State))
             {
                 questList.Add(item);
             }
@@ -114,11 +113,16 @@ public class QuestUI : UIGroupBindable
         QuestListItem item = new(questState);
         item.OnQuestStateSelected += QuestItem_OnQuestStateSelected;
         questListItems[questState.questId] = item;
-        if (tabState.CurrentTab == "active" && !questState.isCompleted ||
-            tabState.CurrentTab == "completed" && questState.isCompleted)
+        if (IsInCurrentTab(questState))
         {
             questList.Add(item);
         }
+    }
+
+    private bool IsInCurrentTab(QuestState questState)
+    {
+        return tabState.CurrentTab == "active" && !questState.isCompleted ||
+            tabState.CurrentTab == "completed" && questState.isCompleted;
     }
 
     private void QuestItem_OnQuestStateSelected(QuestState questState)
