@@ -201,11 +201,11 @@ public class ChatUI : UIGroupBindable
     }
     public void AddChatLine(string text)
     {
-        List<ChatPiece> test = new()
+        List<ChatPiece> pieces = new()
             {
                 new(text, null)
             };
-        AddChatLine(test);
+        AddChatLine(pieces);
     }
 
     IEnumerator CheckForStaleMessages()
