@@ -9,8 +9,7 @@ public class PlayerHealth : TargetHealth
     [Scene] public string RespawnScenePath;
     public Vector2 RespawnStartPosition;
     public GameObject deathScreenPrefab;
-    static GameObject currentDeathScreen
-        ;
+    static GameObject currentDeathScreen;
 
     public override bool IsMonster => false;
 
