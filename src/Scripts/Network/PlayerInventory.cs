@@ -198,10 +198,10 @@ public class PlayerInventory : NetworkBehaviour
 
         // Remove the item from the client's local database (not the global one that could
         // share across multiple servers)
-        var entry = (AuthenticatedPlayer)this.connectionToClient.authenticationData;
+        var authenticatedPlayer = (AuthenticatedPlayer)this.connectionToClient.authenticationData;
 
         // Remove the item from the database for the player
-        entry.RemoveInventoryItem(slot);
+        authenticatedPlayer.RemoveInventoryItem(slot);
     }
 
     [Server]
