@@ -240,7 +240,7 @@ public class PlayerInventory : NetworkBehaviour
         }
 
         GameObject drop = Instantiate(itemDropPrefab, transform.position, Quaternion.identity);
-        drop.GetComponent<WorldItem>().NetworkitemId = item.itemId;
+        drop.GetComponent<WorldItem>().itemId = item.itemId;
         SceneManager.MoveGameObjectToScene(drop, gameObject.scene);
         NetworkServer.Spawn(drop);
         RemoveItem(slot);

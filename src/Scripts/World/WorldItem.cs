@@ -10,12 +10,6 @@ public class WorldItem : NetworkBehaviour
     /// </summary>
     public bool isBeingPickedUp;
 
-    public string NetworkitemId
-    {
-        get => itemId;
-        set => itemId = value;
-    }
-
     static WorldItem()
     {
         ChatCommandRegistry.RegisterCommandsFrom(typeof(WorldItem));
@@ -57,7 +51,7 @@ public class WorldItem : NetworkBehaviour
         }
 
         GameObject drop = Instantiate(caller.GetComponent<PlayerInventory>().itemDropPrefab, caller.transform.position, Quaternion.identity);
-        drop.GetComponent<WorldItem>().NetworkitemId = item.itemId;
+        drop.GetComponent<WorldItem>().itemId = item.itemId;
         UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(drop, caller.gameObject.scene);
         NetworkServer.Spawn(drop);
 

@@ -29,7 +29,7 @@ public class DropItemNode : DialogueNode, IHaveSingleNextNode
         //spawn item drop
         var npcIdentity = player.GetComponent<PlayerDialogueServerHandler>().GetCurrentNpcIdentity();
         var itemDrop = UnityEngine.Object.Instantiate(itemDropPrefab, npcIdentity.transform.position, Quaternion.identity);
-        itemDrop.GetComponent<WorldItem>().NetworkitemId = itemToDrop.itemId;
+        itemDrop.GetComponent<WorldItem>().itemId = itemToDrop.itemId;
         UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(itemDrop, player.gameObject.scene);
         NetworkServer.Spawn(itemDrop);
         overrideNextNode = null;
