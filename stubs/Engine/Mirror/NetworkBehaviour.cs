@@ -38,9 +38,6 @@ public abstract class NetworkBehaviour : MonoBehaviour
     // Whether this side may change the synced state: the owner for client-to-server, else the server.
     public bool authority => isClient ? syncDirection == SyncDirection.ClientToServer && isOwned : syncDirection == SyncDirection.ServerToClient;
 
-    // True when the weaver processed the class; nothing is weaved here (the project's own override says true).
-    public virtual bool Weaved() => false;
-
     public virtual void OnStartServer()
     {
     }

@@ -373,9 +373,4 @@ public class NetworkMovementGuard : NetworkBehaviour
         if (enableLogging)
             Debug.LogWarning($"[NetworkMovementGuard] {message}");
     }
-
-    public override bool Weaved()
-    {
-        return true;
-    }
 }
