@@ -102,9 +102,8 @@ public partial class SkillBarItem : VisualElement {
         if (evt.button != 0)
             return;
         var caster = SkillBarUI.Instance.GetCaster();
-        var self = this;
         SkillDragContext.SetDraggedSkill(castableSkill, null);
-        parent.Remove(self);
+        parent.Remove(this);
         caster.CmdSetSkillSlot(slotIndex, null);
     }
 
