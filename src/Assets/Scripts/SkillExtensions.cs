@@ -31,7 +31,7 @@ public static class SkillExtensions
     {
         writer.WriteSkillData(value?.skillData);
         writer.WriteDouble(value?.nextCastTime ?? 0);
-        writer.WriteUInt((uint?)value?.currentPoints ?? 0);
+        writer.WriteUInt(value?.currentPoints ?? 0);
         writer.WriteByte(value?.slotId ?? 0);
     }
 

@@ -79,7 +79,7 @@ public partial class SkillBarItem : VisualElement {
             }
 
             var cooldownTime = castableSkill.skillData.cooldownTime;
-            float cooldownProgress = (float)(remainingCooldown / cooldownTime);
+            float cooldownProgress = remainingCooldown / cooldownTime;
             overlay.style.height = new StyleLength(new Length(cooldownProgress * 100, LengthUnit.Percent));
         }
         else
