@@ -28,7 +28,7 @@ public class StrengthBuffSkill : SkillBehavior
     
     public override void OnServerCastFinish(NetworkIdentity casterNetId, List<NetworkIdentity> targets, SkillData skillData, SkillCastContext context)
     {
-        foreach (NetworkIdentity casterNetworkId in targets)
+        foreach (NetworkIdentity target in targets)
         {
         }
     }
