@@ -28,8 +28,8 @@ public class HideForConnectionFlagCondition : NetworkBehaviour
     internal bool ShouldBeObserver(NetworkConnectionToClient conn)
     {
         var player = conn.authenticationData as AuthenticatedPlayer;
-        var scc = player.selectedCharacter;
-        if (scc.Flags.TryGetValue(flagKey, out var val))
+        var character = player.selectedCharacter;
+        if (character.Flags.TryGetValue(flagKey, out var val))
         {
             return flagValue != val && flagValue != null;
         }

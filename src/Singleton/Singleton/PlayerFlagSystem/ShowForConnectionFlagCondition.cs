@@ -27,8 +27,8 @@ public class ShowForConnectionFlagCondition : NetworkBehaviour
     internal bool ShouldBeObserver(NetworkConnectionToClient conn)
     {
         var player = conn.authenticationData as AuthenticatedPlayer;
-        var scc = player.selectedCharacter;
-        if (scc.Flags.TryGetValue(flagKey, out var val))
+        var character = player.selectedCharacter;
+        if (character.Flags.TryGetValue(flagKey, out var val))
         {
             return flagValue == val || flagValue == null;
         }
