@@ -79,7 +79,7 @@ public partial class SkillBarItem : VisualElement {
             }
 
             var cooldownTime = castableSkill.skillData.cooldownTime;
-            float cooldownProgress = (float)(remainingCooldown / cooldownTime);
+            float cooldownProgress = remainingCooldown / cooldownTime;
             overlay.style.height = new StyleLength(new Length(cooldownProgress * 100, LengthUnit.Percent));
         }
         else
@@ -102,9 +102,8 @@ public partial class SkillBarItem : VisualElement {
         if (evt.button != 0)
             return;
         var caster = SkillBarUI.Instance.GetCaster();
-        var self = this;
         SkillDragContext.SetDraggedSkill(castableSkill, null);
-        parent.Remove(self);
+        parent.Remove(this);
         caster.CmdSetSkillSlot(slotIndex, null);
     }
 
