@@ -19,8 +19,8 @@ namespace Decay.Dialogue
             }
 
             PlayerDialogueServerHandler playerHandler = player.GetComponent<PlayerDialogueServerHandler>();
-            NetworkIdentity participant1 = playerHandler.GetCurrentNpcIdentity();
-            playerHandler.StartDialogue(participant1, targetDialogue);
+            NetworkIdentity npcIdentity = playerHandler.GetCurrentNpcIdentity();
+            playerHandler.StartDialogue(npcIdentity, targetDialogue);
 
             overrideNextNode = null;
             return false;
