@@ -63,7 +63,6 @@ public class NPCInteraction : NetworkBehaviour
         if (isPointer)
         {
             // Check whether the player is actually clicking the NPC
-            Vector2 pointerPosition = Mouse.current.position.ReadValue();
             Vector3 worldMousePosition = Camera.main.ScreenToWorldPoint(Mouse.current.position.ReadValue());
             worldMousePosition.z = 0;
 
