@@ -269,16 +269,16 @@ public class MonsterController : NetworkBehaviour
         int desiredDirection = Mathf.Sign(targetPos.x - myPos.x) > 0 ? 1 : -1;
 
         // hysteretic direction change
-        bool hasSignificantPositionChange = currentDirection != 0 && desiredDirection != currentDirection;
-        var hasDesiredDirectionChange = false;
-        if (hasSignificantPositionChange)
+        bool hasDesiredDirectionChange = currentDirection != 0 && desiredDirection != currentDirection;
+        var isTooCloseToLastDirectionChange = false;
+        if (hasDesiredDirectionChange)
         {
             // has the position changed significantly enough from the last direction change?
-            hasDesiredDirectionChange = Mathf.Abs(myPos.x - lastDirectionChangePosition) < MIN_DIRECTION_CHANGE_DISTANCE;
+            isTooCloseToLastDirectionChange = Mathf.Abs(myPos.x - lastDirectionChangePosition) < MIN_DIRECTION_CHANGE_DISTANCE;
         }
 
         var direction = 0;
-        if (hasDesiredDirectionChange)
+        if (isTooCloseToLastDirectionChange)
         {
             direction = currentDirection;
         }
