@@ -22,7 +22,7 @@ public class PlayerFlagSystem : NetworkBehaviour
     /// Event triggered when a flag is changed, passing the key and the new value.
     public Action<string, FlagValue> OnFlagChanged { get; internal set; }
 
-    /// Event triggered when any player's flag is changed, passing the key of the flag, the PlayerFlagSystem instance, and the flag flagValue.
+    /// Event triggered when any player's flag is changed, passing the key of the flag, the PlayerFlagSystem instance, and the flag value.
     public static Action<string, PlayerFlagSystem, FlagValue> OnGlobalFlagChanged { get; internal set; }
 
     private bool isInitialized = false;
@@ -47,7 +47,7 @@ public class PlayerFlagSystem : NetworkBehaviour
     }
 
     /// <summary>
-    /// Sets a character flag to a new flagValue. If the flag already exists, it will be overwritten.
+    /// Sets a character flag to a new value. If the flag already exists, it will be overwritten.
     /// Server only.
     /// </summary>
     /// <param name="key">Name of the flag.</param>
@@ -63,7 +63,7 @@ public class PlayerFlagSystem : NetworkBehaviour
     }
 
     /// <summary>
-    /// Sets a character flag to a new flagValue. If the flag already exists, it will be overwritten.
+    /// Sets a character flag to a new value. If the flag already exists, it will be overwritten.
     /// The generic type is used to determine the type of the flag value.
     /// Server only.
     /// </summary>
@@ -109,13 +109,13 @@ public class PlayerFlagSystem : NetworkBehaviour
     /// </summary>
     /// <param name="key">flag name</param>
     /// <param name="defaultValue">value to return if flag does not exist</param>
-    /// <returns>Flag flagValue if it exists, else default flagValue</returns>
+    /// <returns>Flag value if it exists, else default value</returns>
     public T GetFlag<T>(string key, T defaultValue) => TryGetFlag(key, out T value) ? value : defaultValue;
 
 #region Chat commands
 
     /// <summary>
-    /// Sets a character flag to a new flagValue. If the flag already exists, it will be overwritten.
+    /// Sets a character flag to a new value. If the flag already exists, it will be overwritten.
     /// Server only.
     /// </summary>
     /// <param name="caller">Invoker of the command</param>
@@ -134,7 +134,7 @@ public class PlayerFlagSystem : NetworkBehaviour
     }
 
     /// <summary>
-    /// Gets a character flag flagValue
+    /// Gets a character flag value
     /// </summary>
     /// <param name="caller">Invoker of the command</param>
     /// <param name="flagKey">Name of the flag</param>
